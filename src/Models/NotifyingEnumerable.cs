@@ -1,0 +1,9 @@
+namespace JoinWebUI.Models
+{
+    /// <summary>
+    /// Declares no members, so an instance carries no state or behaviour.
+    /// </summary>
+    public class NotifyingEnumerable
+    {
+    }
+}
