@@ -1,0 +1,73 @@
+// Stand-in for the Join Web API's database: everything in memory, filled at start from seed.json (same shape as
+// this class). Store types extend the wire DTOs with what only the server knows (members of teams and groups).
+using System.Security.Claims;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using ModelData.Dto;
+
+namespace JoinWebApi;
+
+public class Team : TeamDto
+{
+    public List<Guid> Utenti { get; set; } = new();
+}
+
+public class Gruppo : GruppoUtentiDto
+{
+    public List<Guid> Utenti { get; set; } = new();
+    public List<Guid> Teams { get; set; } = new();
+}
+
+public class Store
+{
+    public List<ClienteDto> Clienti { get; set; } = new();
+    public List<SettoreDto> Settori { get; set; } = new();
+    public List<Team> Teams { get; set; } = new();
+    public List<UtenteDto> Utenti { get; set; } = new();
+    public List<OperaDto> Opere { get; set; } = new();
+    public List<TagDto> Tags { get; set; } = new();
+    public List<Gruppo> Gruppi { get; set; } = new();
+    [JsonIgnore] public string? LoadError { get; private set; }
+
+    public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { ReadCommentHandling = JsonCommentHandling.Skip };
+
+    public static Store Load(string path)
+    {
+        try { return JsonSerializer.Deserialize<Store>(File.ReadAllText(path), Json)!; }
+        catch (Exception e) { return new Store { LoadError = e.Message }; }
+    }
+
+    public static IResult Duplicate() => Results.Conflict(new Dictionary<string, string> { ["Reason"] = "DuplicateKey" });
+
+    public static bool Same(string? a, string? b) => string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>The caller's record, found by the e-mail of the bearer token.</summary>
+    public UtenteDto? Caller(ClaimsPrincipal u) => Utenti.FirstOrDefault(x => Same(x.Email, u.FindFirstValue("email")));
+
+    /// <summary>A user as sent out: DomainManagerInfo names the client whose domain holds the e-mail.</summary>
+    public UtenteDto Utente(UtenteDto u)
+    {
+        u.DomainManagerInfo = Clienti.FirstOrDefault(c => c.DominiAssociati.Any(d => Same(d, u.Email.Split('@')[^1])))?.Nome;
+        return u;
+    }
+
+    public IEnumerable<Team> TeamsOf(Guid utenteId) => Teams.Where(t => t.Utenti.Contains(utenteId));
+
+    /// <summary>Works of the clients in whose teams the user is, and of the groups holding the user or a team of the user.</summary>
+    public List<OperaDto> OpereVisibili(UtenteDto? u)
+    {
+        if (u == null) return [];
+        var teams = TeamsOf(u.Id).ToList();
+        var gruppi = Gruppi.Where(g => g.Utenti.Contains(u.Id) || teams.Any(t => g.Teams.Contains(t.Id))).Select(g => g.OperaId);
+        return Opere.Where(o => teams.Any(t => t.ClienteId == o.ClienteId) || gruppi.Contains(o.Id)).ToList();
+    }
+
+    public IEnumerable<Guid> ClientiVisibili(UtenteDto? u) =>
+        u == null ? [] : TeamsOf(u.Id).Select(t => t.ClienteId).Concat(OpereVisibili(u).Select(o => o.ClienteId)).Distinct();
+
+    public void RemoveOpera(OperaDto o)
+    {
+        Opere.Remove(o);
+        Gruppi.RemoveAll(g => g.OperaId == o.Id);
+    }
+}
