@@ -229,7 +229,7 @@ namespace JoinWebUI.Components
                 // selection and filter.
                 var result = await _apiClient.JsonGetAsync<List<GruppoUtentiModel>>(
                                 $"gruppiutenti/get-by-opera",
-                                parameters: new()
+                                query: new Dictionary<string, string>()
                                 {
                                     { "operaId", OperaId.ToString() }
                                 }

@@ -436,7 +436,7 @@ namespace JoinWebUI.Pages
                     //Load sectors given client Id
                     //
                     JoinWebApiClient.RequestResult<IEnumerable<SettoreDto>> settoriResult = await _apiClient!.JsonGetAsync<IEnumerable<SettoreDto>>($"settori/get-by-cliente",
-                        extraparameters: new Dictionary<string, string> { { CLIENTE_ID_PARAM_NAME, c.IdString } });
+                        query: new Dictionary<string, string> { { CLIENTE_ID_PARAM_NAME, c.IdString } });
                     ObservableCollection<SettoreModel> listSettori = new ObservableCollection<SettoreModel>();
                     // A failed settore request does not stop the loop. The error flag is set and
                     // that client gets an empty settore list. Later clients that load fine do not
@@ -663,7 +663,7 @@ namespace JoinWebUI.Pages
                 return new ObservableCollection<TagModel>(); ;
             }
             JoinWebApiClient.RequestResult<IEnumerable<TagDto>> tagsResult =
-                await _apiClient!.JsonGetAsync<IEnumerable<TagDto>>("tags", extraparameters: new Dictionary<string, string>() { { CLIENTE_ID_PARAM_NAME, clienteId.ToString() } });
+                await _apiClient!.JsonGetAsync<IEnumerable<TagDto>>("tags", query: new Dictionary<string, string>() { { CLIENTE_ID_PARAM_NAME, clienteId.ToString() } });
             if (!tagsResult.Success)
             {
                 _requestError = true;

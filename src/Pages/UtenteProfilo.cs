@@ -551,9 +551,9 @@ namespace JoinWebUI.Pages
                     return;
             }
 
-            // doNotRelog: true is passed, so the save is asked not to force a new sign-in. Success
+            // updateExisting: true is passed, so the existing stored user is overwritten. Success
             // or failure only sets the header message shown by PageHeader.
-            var result = await _authSync.SaveCurrentUserAsync(_model, doNotRelog: true);
+            var result = await _authSync.SaveCurrentUserAsync(_model, updateExisting: true);
             if (result)
             {
                 _requestSuccess = true;

@@ -1,0 +1,1 @@
+global using DialogOptions = JoinWebUI.Utilities.DialogOptions;
