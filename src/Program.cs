@@ -15,24 +15,24 @@ builder.RootComponents.Add<App>("#app");
 builder.RootComponents.Add<HeadOutlet>("head::after");
 
 builder.Services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(builder.Configuration["JoinApiSettings:ServerBaseUrl"]!) });
-Program.AddServices(builder.Services);
-builder.Services.AddOidcAuthentication(options =>
-{
-    builder.Configuration.Bind("Auth0", options.ProviderOptions);
-    options.ProviderOptions.ResponseType = "code";
-    options.ProviderOptions.AdditionalProviderParameters.Add("audience", builder.Configuration["Auth0:Audience"]!);
-    options.UserOptions.RoleClaim = ClaimTypes.Role;
-}).AddAccountClaimsPrincipalFactory<RolesClaimsPrincipalFactory>();
+Program.AddServices(builder.Services, builder.Configuration);
 
 await builder.Build().RunAsync();
 
 public partial class Program
 {
     /// <summary>
-    /// The app's services, but for the HttpClient and the sign-in, which the host adds.
+    /// The app's services, but for the HttpClient, which the host adds.
     /// </summary>
-    public static void AddServices(IServiceCollection services)
+    public static void AddServices(IServiceCollection services, IConfiguration configuration)
     {
+        services.AddOidcAuthentication(options =>
+        {
+            configuration.Bind("Auth0", options.ProviderOptions);
+            options.ProviderOptions.ResponseType = "code";
+            options.ProviderOptions.AdditionalProviderParameters.Add("audience", configuration["Auth0:Audience"]!);
+            options.UserOptions.RoleClaim = ClaimTypes.Role;
+        }).AddAccountClaimsPrincipalFactory<RolesClaimsPrincipalFactory>();
         services.AddScoped<JoinWebApiClient>();
         services.AddScoped<IAuthSyncService, AuthSyncService>();
         services.AddScoped<Log>();

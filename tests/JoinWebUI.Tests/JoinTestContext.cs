@@ -20,37 +20,50 @@ public abstract class JoinTestContext : BunitContext
     protected readonly BunitAuthorizationContext Auth;
     private string? _email;
 
-    protected JoinTestContext(string? seedFile = null)
+    protected JoinTestContext()
     {
-        Api = new WebApplicationFactory<api::Program>()
-            .WithWebHostBuilder(b => { if (seedFile != null) b.UseSetting("SeedFile", seedFile); });
+        Api = new WebApplicationFactory<api::Program>();
         JSInterop.Mode = JSRuntimeMode.Loose;
-        Program.AddServices(Services);
-        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
-            ["JoinApiSettings:ServerBaseUrl"] = "http://localhost/api/",
             ["Auth0:Authority"] = "http://localhost",
             ["Auth0:ClientId"] = "joinweb",
+            ["Auth0:Audience"] = "joinweb-api",
             ["Auth0:LogOutCallback"] = "http://localhost:5000"
-        }).Build());
+        }).Build();
+        Services.AddSingleton<IConfiguration>(configuration);
+        Program.AddServices(Services, configuration);
         Services.AddScoped(_ => Api.CreateDefaultClient(new Uri("http://localhost/api/")));
         Services.AddScoped<IAccessTokenProvider>(_ => new TokenProvider(() => _email));
+        Services.AddScoped<IRemoteAuthenticationService<RemoteAuthenticationState>, RemoteAuthentication>();
         Auth = AddAuthorization();
     }
 
     /// <summary>Signs in with the stand-in's roles for that e-mail.</summary>
     protected void SignIn(string email)
     {
+        _ = Api.Server;
         _email = email;
         Auth.SetAuthorized(email);
-        Auth.SetClaims(new Claim("email", email), new Claim("sub", TokenIssuer.Sub(email)));
         Auth.SetRoles(TokenIssuer.QuataNiaEmails.Contains(email) ? ["UtenteRegistrato", "QuataNia"] : ["UtenteRegistrato"]);
+        Auth.SetClaims(new Claim("email", email), new Claim("sub", TokenIssuer.Sub(email)));
     }
 
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);
         if (disposing) Api.Dispose();
+    }
+
+    /// <summary>The sign-in service's redirects, which the tests do not follow.</summary>
+    private sealed class RemoteAuthentication : IRemoteAuthenticationService<RemoteAuthenticationState>
+    {
+        private static Task<RemoteAuthenticationResult<RemoteAuthenticationState>> Redirect() =>
+            Task.FromResult(new RemoteAuthenticationResult<RemoteAuthenticationState> { Status = RemoteAuthenticationStatus.Redirect });
+        public Task<RemoteAuthenticationResult<RemoteAuthenticationState>> SignInAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context) => Redirect();
+        public Task<RemoteAuthenticationResult<RemoteAuthenticationState>> CompleteSignInAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context) => Redirect();
+        public Task<RemoteAuthenticationResult<RemoteAuthenticationState>> SignOutAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context) => Redirect();
+        public Task<RemoteAuthenticationResult<RemoteAuthenticationState>> CompleteSignOutAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context) => Redirect();
     }
 
     private sealed class TokenProvider(Func<string?> email) : IAccessTokenProvider
