@@ -41,6 +41,8 @@ api.MapClienti();
 api.MapSettori();
 api.MapOpere();
 api.MapTags();
+api.MapGruppiUtenti();
+api.MapTeams();
 app.Run();
 
 public partial class Program { }

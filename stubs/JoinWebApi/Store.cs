@@ -51,6 +51,8 @@ public class Store
         return u;
     }
 
+    public IEnumerable<Gruppo> GruppiOf(Guid operaId) => Gruppi.Where(g => g.OperaId == operaId);
+
     public IEnumerable<Team> TeamsOf(Guid utenteId) => Teams.Where(t => t.Utenti.Contains(utenteId));
 
     /// <summary>Works of the clients in whose teams the user is, and of the groups holding the user or a team of the user.</summary>

@@ -36,5 +36,41 @@ public static class UtentiRoutes
             (x.Nome, x.Cognome, x.Email, x.Disabled, x.PrivacyConsent) = (dto.Nome, dto.Cognome, dto.Email.Trim(), dto.Disabled, dto.PrivacyConsent);
             return Results.NoContent();
         });
+        api.MapGet("utenti/get-by-opera", (Store s, Guid operaId) => Out(s, s.GruppiOf(operaId).SelectMany(g => g.Utenti)));
+        api.MapGet("utenti/get-by-team", (Store s, Guid teamId) => Out(s, s.Teams.Where(t => t.Id == teamId).SelectMany(t => t.Utenti)));
+        api.MapGet("utenti/get-by-gruppo", (Store s, Guid gruppoId) => Out(s, s.Gruppi.Where(g => g.Id == gruppoId).SelectMany(g => g.Utenti)));
+        api.MapGet("utenti/get-by-cliente", (Store s, Guid clienteId) => Out(s, s.Teams.Where(t => t.ClienteId == clienteId).SelectMany(t => t.Utenti)));
+        api.MapGet("utenti/get-gruppo-opera-utenti-ids", (Store s, Guid gruppoId, Guid operaId) =>
+            s.GruppiOf(operaId).Where(g => g.Id == gruppoId).SelectMany(g => g.Utenti).ToList());
+        api.MapGet("utenti/get-utente-by-email/{email}", (Store s, string email) =>
+            s.Utenti.FirstOrDefault(x => Store.Same(x.Email, email)) is { } x ? Results.Ok(s.Utente(x)) : Results.NotFound());
+        // The users in the teams of the clients in whose teams the caller is, once for each such client.
+        api.MapGet("utenti/get-utenti-noti", (Store s, ClaimsPrincipal u) => s.Caller(u) is not { } me ? [] :
+            s.Clienti.Where(c => s.TeamsOf(me.Id).Any(t => t.ClienteId == c.Id))
+                .SelectMany(c => Out(s, s.Teams.Where(t => t.ClienteId == c.Id).SelectMany(t => t.Utenti)).Select(x => Noto(x, c.Nome))).ToList());
+        api.MapPost("utenti/assign-utente-gruppo", (Store s, AssignUtenteGruppoDto dto) =>
+        {
+            if (s.Gruppi.FirstOrDefault(g => g.Id == dto.GruppoId) is not { } g || !s.Utenti.Any(x => x.Id == dto.UtenteId)) return Results.NotFound();
+            if (!g.Utenti.Contains(dto.UtenteId)) g.Utenti.Add(dto.UtenteId);
+            return Results.NoContent();
+        });
+        api.MapPost("utenti/remove-utente-gruppo", (Store s, AssignUtenteGruppoDto dto) =>
+            s.Gruppi.FirstOrDefault(g => g.Id == dto.GruppoId)?.Utenti.Remove(dto.UtenteId) == true ? Results.NoContent() : Results.NotFound());
+        api.MapPost("utenti/remove-utente-opera", (Store s, RemoveUtenteOperaDto dto) =>
+        {
+            if (!s.Opere.Any(o => o.Id == dto.OperaId)) return Results.NotFound();
+            s.GruppiOf(dto.OperaId).ToList().ForEach(g => g.Utenti.Remove(dto.UtenteId));
+            return Results.NoContent();
+        });
+    }
+
+    private static List<UtenteDto> Out(Store s, IEnumerable<Guid> ids) =>
+        s.Utenti.Where(x => ids.Contains(x.Id)).OrderBy(x => x.Cognome).ThenBy(x => x.Nome).Select(s.Utente).ToList();
+
+    private static UtenteInfoWithClienteDto Noto(UtenteDto x, string cliente)
+    {
+        var n = JsonSerializer.Deserialize<UtenteInfoWithClienteDto>(JsonSerializer.Serialize(x))!;
+        n.Cliente = cliente;
+        return n;
     }
 }
