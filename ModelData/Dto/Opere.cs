@@ -61,6 +61,8 @@ public class AllegatoDto
     public DateTime UploadDateTime { get; set; }
     // Size in bytes (the "Dimensione" column).
     public long Dimensione { get; set; }
+    // The attachments whose ParentId is this one (the tree grid's ChildMapping).
+    public List<AllegatoDto> Children { get; set; } = new();
 }
 
 public class GruppoUtentiDto

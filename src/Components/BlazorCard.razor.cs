@@ -408,7 +408,7 @@ namespace JoinWebUI.Components
 
     
 
-    private async Task RecordDoubleClick(RecordClickEventArgs<object> args)
+    private async Task RecordDoubleClick(RecordDoubleClickEventArgs<object> args)
     {
         if (this.OnRecordDoubleClick.HasDelegate)
         {

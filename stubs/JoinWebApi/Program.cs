@@ -41,6 +41,8 @@ api.MapClienti();
 api.MapSettori();
 api.MapOpere();
 api.MapTags();
+api.MapProgetti();
+api.MapAllegati();
 app.Run();
 
 public partial class Program { }

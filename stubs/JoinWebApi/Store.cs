@@ -18,6 +18,13 @@ public class Gruppo : GruppoUtentiDto
     public List<Guid> Teams { get; set; } = new();
 }
 
+// An attachment as kept: its work and its bytes.
+public class Allegato : AllegatoDto
+{
+    public Guid OperaId { get; set; }
+    public byte[] Dati { get; set; } = [];
+}
+
 public class Store
 {
     public List<ClienteDto> Clienti { get; set; } = new();
@@ -27,6 +34,10 @@ public class Store
     public List<OperaDto> Opere { get; set; } = new();
     public List<TagDto> Tags { get; set; } = new();
     public List<Gruppo> Gruppi { get; set; } = new();
+    public List<ProgettoDto> Progetti { get; set; } = new();
+    public List<Allegato> Allegati { get; set; } = new();
+    // Chunks of uploads still coming, by uploadGuid and chunk index.
+    [JsonIgnore] public Dictionary<Guid, SortedDictionary<int, byte[]>> Chunks { get; } = new();
     [JsonIgnore] public string? LoadError { get; private set; }
 
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { ReadCommentHandling = JsonCommentHandling.Skip };
@@ -69,5 +80,23 @@ public class Store
     {
         Opere.Remove(o);
         Gruppi.RemoveAll(g => g.OperaId == o.Id);
+        Progetti.RemoveAll(p => Same(p.OperaId, o.Id.ToString()));
+        Allegati.RemoveAll(a => a.OperaId == o.Id);
+    }
+
+    public void RemoveAllegato(Allegato a)
+    {
+        Allegati.Remove(a);
+        foreach (var c in Allegati.Where(c => c.ParentId == a.Id).ToList()) RemoveAllegato(c);
+    }
+
+    /// <summary>Keeps a chunk; once all have come, the file joined in chunk order, else null.</summary>
+    public byte[]? AddChunk(Guid uploadGuid, int index, int total, byte[] bytes)
+    {
+        if (!Chunks.TryGetValue(uploadGuid, out var parts)) Chunks[uploadGuid] = parts = new();
+        parts[index] = bytes;
+        if (parts.Count < total) return null;
+        Chunks.Remove(uploadGuid);
+        return parts.Values.SelectMany(b => b).ToArray();
     }
 }
