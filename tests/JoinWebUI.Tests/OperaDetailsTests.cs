@@ -1,6 +1,5 @@
 extern alias api;
 using System.Net;
-using System.Net.Http.Headers;
 using System.Text;
 using AngleSharp.Dom;
 using Bunit;
@@ -27,12 +26,11 @@ public class OperaDetailsTests : JoinTestContext
     private Store Db => Api.Services.GetRequiredService<Store>();
     private string Uri => Services.GetRequiredService<NavigationManager>().Uri;
 
-    private IRenderedComponent<OperaDetails> Open()
+    private void Open()
     {
         SignIn("mario.rossi@example.com");
         _page = Render<OperaDetails>(p => p.Add(x => x.OperaId, Guid.Parse(Opera)));
         _page.WaitForAssertion(() => Assert.Contains("Capitolato.pdf", _page.Markup), TimeSpan.FromSeconds(10));
-        return _page;
     }
 
     private IElement Card(string title) => _page.FindAll(".e-card").First(c => c.QuerySelector(".e-card-header-title")!.TextContent == title);
