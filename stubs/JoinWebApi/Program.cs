@@ -43,6 +43,8 @@ api.MapOpere();
 api.MapTags();
 api.MapGruppiUtenti();
 api.MapTeams();
+api.MapProgetti();
+api.MapAllegati();
 app.Run();
 
 public partial class Program { }
