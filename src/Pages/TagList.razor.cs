@@ -143,7 +143,7 @@ namespace JoinWebUI.Pages
                 {
                     ("Amministrazione Clienti", "/clienti"),
                     (_cliente.Info, "/clienti/" + ClienteId.ToString()),
-                    ("Tags", "/clienti/" + ClienteId.ToString() + "/tags")
+                    ("Tags", "/clienti/" + ClienteId.ToString() + "/tag")
                 };
 
                 // This must run after the mapping above, because GetTags filters by
