@@ -73,9 +73,9 @@ public class OperaDetailsTests : JoinTestContext
     {
         Open();
         _page.Find("#SearchBox").Input("STRUTT");
-        Assert.Equal(["StrutturaleProgetto delle strutture"], Rows("Progetti opera"));
+        _page.WaitForAssertion(() => Assert.Equal(["StrutturaleProgetto delle strutture"], Rows("Progetti opera")));
         _page.Find("#SearchBox").Input("capitol");
-        Assert.Empty(Rows("Progetti opera"));
+        _page.WaitForAssertion(() => Assert.Empty(Rows("Progetti opera")));
         Assert.StartsWith("Capitolato.pdf", Assert.Single(Rows("Allegati opera")));
     }
 

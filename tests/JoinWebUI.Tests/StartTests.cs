@@ -21,7 +21,12 @@ public class StartTests : JoinTestContext
         return app;
     }
 
-    private void OpenMenu(IRenderedComponent<App> app) => app.Find(".e-dropdown-btn").Click();
+    private void OpenMenu(IRenderedComponent<App> app)
+    {
+        Renderer.Dispatcher.InvokeAsync(() => { }).Wait();
+        app.Find(".e-dropdown-btn").Click();
+        app.WaitForAssertion(() => app.Find("li#opere"), Wait);
+    }
 
     [Fact]
     public void Home_signed_out_shows_the_login_button()
@@ -54,6 +59,7 @@ public class StartTests : JoinTestContext
         SignIn("mario.rossi@example.com");
         var app = RenderHome();
         app.WaitForAssertion(() => Assert.Contains("Mario", app.Find(".main-menu").TextContent), Wait);
+        app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".e-card")), Wait);
         OpenMenu(app);
         Assert.DoesNotContain("e-disabled", app.Find("li#opere").ClassName);
         app.WaitForAssertion(() => Assert.DoesNotContain("e-disabled", app.Find("li#admin").ClassName), Wait);
@@ -83,7 +89,7 @@ public class StartTests : JoinTestContext
         app.Find("input[placeholder=Cognome]").Input("Utente");
         Assert.True(app.Find("button[type=submit]").HasAttribute("disabled"));
         app.Find("input[type=checkbox]").Change(true);
-        Assert.False(app.Find("button[type=submit]").HasAttribute("disabled"));
+        app.WaitForAssertion(() => Assert.False(app.Find("button[type=submit]").HasAttribute("disabled")), Wait);
         app.Find("form").Submit();
         app.WaitForAssertion(() => Assert.Contains("Registrazione completata.", app.Markup), Wait);
         var stored = Services.GetRequiredService<JoinWebApiClient>().JsonGetAsync<JoinWebUI.Models.UtenteModel>("utenti/get-utente-attuale").Result.ResponseContentData!;
