@@ -18,6 +18,13 @@ public class Gruppo : GruppoUtentiDto
     public List<Guid> Teams { get; set; } = new();
 }
 
+// An attachment as kept: its work and its bytes.
+public class Allegato : AllegatoDto
+{
+    public Guid OperaId { get; set; }
+    public byte[] Dati { get; set; } = [];
+}
+
 public class Store
 {
     public List<ClienteDto> Clienti { get; set; } = new();
@@ -27,6 +34,7 @@ public class Store
     public List<OperaDto> Opere { get; set; } = new();
     public List<TagDto> Tags { get; set; } = new();
     public List<Gruppo> Gruppi { get; set; } = new();
+    public List<Allegato> Allegati { get; set; } = new();
     [JsonIgnore] public string? LoadError { get; private set; }
 
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { ReadCommentHandling = JsonCommentHandling.Skip };
