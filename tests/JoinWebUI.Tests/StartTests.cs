@@ -14,6 +14,12 @@ public class StartTests : JoinTestContext
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
+    // MainLayout serializes its user updates on a static lock; an update still running when an
+    // earlier test's renderer was disposed never releases it, so each test starts with a free one.
+    public StartTests() => typeof(JoinWebUI.Shared.MainLayout)
+        .GetField("_userUpdateMutex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!
+        .SetValue(null, new SemaphoreSlim(1));
+
     private IRenderedComponent<App> RenderHome()
     {
         var app = Render<App>();
