@@ -16,9 +16,27 @@ public class InfoProgettoDto
     public string GuidReferenceEntityTypeKey { get; set; } = "";
 }
 
+// A bill of quantities item; NomeGruppo holds its values of the chosen groupers, Attributi label -> value.
 public class ComputoDto
 {
     public string NomeGruppo { get; set; } = "";
+    public Guid Id { get; set; }
+    public string Codice { get; set; } = "";
+    public string Descrizione { get; set; } = "";
+    public string UnitaMisura { get; set; } = "";
+    public double Quantita { get; set; }
+    public double Prezzo { get; set; }
+    public double Importo { get; set; }
+    public Dictionary<string, string> Attributi { get; set; } = new();
+    public List<GlobalIdPair> GlobalIds { get; set; } = new();
+}
+
+// What the bill of quantities is asked for: filter tree, grouper codes in order, the model elements to narrow to.
+public class ComputoRichiestaDto
+{
+    public AttributoFiltroCompositoDto? Filtro { get; set; }
+    public List<string> Raggruppatori { get; set; } = new();
+    public List<GlobalIdPair>? GlobalIds { get; set; }
 }
 
 public class FoglioDiCalcoloDto

@@ -41,6 +41,7 @@ api.MapClienti();
 api.MapSettori();
 api.MapOpere();
 api.MapTags();
+api.MapComputo();
 app.Run();
 
 public partial class Program { }

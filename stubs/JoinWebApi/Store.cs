@@ -27,6 +27,7 @@ public class Store
     public List<OperaDto> Opere { get; set; } = new();
     public List<TagDto> Tags { get; set; } = new();
     public List<Gruppo> Gruppi { get; set; } = new();
+    public List<Computo> Computi { get; set; } = new();
     [JsonIgnore] public string? LoadError { get; private set; }
 
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { ReadCommentHandling = JsonCommentHandling.Skip };
