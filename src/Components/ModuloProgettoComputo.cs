@@ -154,14 +154,18 @@ namespace JoinWebUI.Components
             Pulsante(builder, 5, "Raggruppatori", "e-icons icon-computo", false, () => _vista = Vista.Raggruppatori);
             Pulsante(builder, 6, "Mostra nel modello", "e-icons icon-evidenzia-su-modello-", _selezionate.Count == 0, MostraIn3D);
             builder.CloseElement();
-            if (_isDataLoading || _voci.Count == 0)
+            if (_isDataLoading)
             {
                 builder.OpenComponent<SfSpinner>(7);
                 builder.AddComponentParameter(8, "Size", "30");
                 builder.AddComponentParameter(9, "Type", SpinnerType.Material);
                 builder.AddComponentParameter(10, "Visible", true);
-                builder.AddComponentParameter(11, "Label", _isDataLoading ? "Attendere il caricamento dei dati..." : "Nessun dato da visualizzare per il computo di questo progetto.");
+                builder.AddComponentParameter(11, "Label", "Attendere il caricamento dei dati...");
                 builder.CloseComponent();
+            }
+            else if (_voci.Count == 0)
+            {
+                builder.AddMarkupContent(12, "<p>Nessun dato da visualizzare per il computo di questo progetto.</p>");
             }
             else
             {
