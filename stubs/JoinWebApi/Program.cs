@@ -45,6 +45,7 @@ api.MapGruppiUtenti();
 api.MapTeams();
 api.MapProgetti();
 api.MapAllegati();
+api.MapComputo();
 app.Run();
 
 public partial class Program { }

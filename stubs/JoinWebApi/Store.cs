@@ -38,6 +38,7 @@ public class Store
     public List<Allegato> Allegati { get; set; } = new();
     // Chunks of uploads still coming, by uploadGuid and chunk index.
     [JsonIgnore] public Dictionary<Guid, SortedDictionary<int, byte[]>> Chunks { get; } = new();
+    public List<Computo> Computi { get; set; } = new();
     [JsonIgnore] public string? LoadError { get; private set; }
 
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { ReadCommentHandling = JsonCommentHandling.Skip };

@@ -24,6 +24,7 @@ public abstract class JoinTestContext : BunitContext
     {
         Api = new WebApplicationFactory<api::Program>();
         JSInterop.Mode = JSRuntimeMode.Loose;
+        JSInterop.Setup<BlazorPro.BlazorSize.BrowserWindowSize>("window.getElementDimensions", _ => true).SetResult(new() { Width = 1200, Height = 800 });
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["Auth0:Authority"] = "http://localhost",

@@ -27,12 +27,14 @@ public class StartTests : JoinTestContext
         return app;
     }
 
-    private void OpenMenu(IRenderedComponent<App> app)
-    {
-        Renderer.Dispatcher.InvokeAsync(() => { }).Wait();
-        app.Find(".e-dropdown-btn").Click();
-        app.WaitForAssertion(() => app.Find("li#opere"), Wait);
-    }
+    /// <summary>Waits until the menu item, opened from the menu button, passes the check.</summary>
+    private void MenuItem(IRenderedComponent<App> app, string id, Action<AngleSharp.Dom.IElement> check) =>
+        app.WaitForAssertion(() =>
+        {
+            if (app.FindAll("li#" + id).Count == 0)
+                app.Find(".e-dropdown-btn").Click();
+            check(app.Find("li#" + id));
+        }, Wait);
 
     [Fact]
     public void Home_signed_out_shows_the_login_button()
@@ -66,9 +68,8 @@ public class StartTests : JoinTestContext
         var app = RenderHome();
         app.WaitForAssertion(() => Assert.Contains("Mario", app.Find(".main-menu").TextContent), Wait);
         app.WaitForAssertion(() => Assert.NotEmpty(app.FindAll(".e-card")), Wait);
-        OpenMenu(app);
-        Assert.DoesNotContain("e-disabled", app.Find("li#opere").ClassName);
-        app.WaitForAssertion(() => Assert.DoesNotContain("e-disabled", app.Find("li#admin").ClassName), Wait);
+        MenuItem(app, "opere", li => Assert.DoesNotContain("e-disabled", li.ClassName));
+        MenuItem(app, "admin", li => Assert.DoesNotContain("e-disabled", li.ClassName));
         Assert.EndsWith("/opere", Services.GetRequiredService<NavigationManager>().Uri);
     }
 
@@ -78,9 +79,8 @@ public class StartTests : JoinTestContext
         SignIn("giulia.bianchi@example.com");
         var app = RenderHome();
         app.WaitForAssertion(() => Assert.Contains("Giulia", app.Find(".main-menu").TextContent), Wait);
-        OpenMenu(app);
-        Assert.DoesNotContain("e-disabled", app.Find("li#opere").ClassName);
-        Assert.Contains("e-disabled", app.Find("li#admin").ClassName);
+        MenuItem(app, "opere", li => Assert.DoesNotContain("e-disabled", li.ClassName));
+        MenuItem(app, "admin", li => Assert.Contains("e-disabled", li.ClassName));
     }
 
     [Fact]
@@ -108,8 +108,7 @@ public class StartTests : JoinTestContext
         SignIn("mario.rossi@example.com");
         var app = RenderHome();
         app.WaitForAssertion(() => Assert.Contains("Mario", app.Find(".main-menu").TextContent), Wait);
-        OpenMenu(app);
-        app.Find("li#logout").Click();
+        MenuItem(app, "logout", li => li.Click());
         var nav = Services.GetRequiredService<NavigationManager>();
         app.WaitForAssertion(() => Assert.Equal("http://localhost/v2/logout?returnTo=http://localhost:5000&client_id=joinweb", nav.Uri), Wait);
     }
@@ -120,9 +119,8 @@ public class StartTests : JoinTestContext
         SignIn("anna.neri@example.com");
         var app = RenderHome();
         app.WaitForAssertion(() => Assert.Contains("La tua utenza è stata disabilitata.", app.Markup), Wait);
-        OpenMenu(app);
-        Assert.Contains("e-disabled", app.Find("li#opere").ClassName);
-        Assert.Contains("e-disabled", app.Find("li#admin").ClassName);
+        MenuItem(app, "opere", li => Assert.Contains("e-disabled", li.ClassName));
+        MenuItem(app, "admin", li => Assert.Contains("e-disabled", li.ClassName));
     }
 
     private sealed class DownHandler : HttpMessageHandler
