@@ -15,7 +15,7 @@ namespace JoinWebUI.Services
         public override async ValueTask<ClaimsPrincipal> CreateUserAsync(RemoteUserAccount account, RemoteAuthenticationUserOptions options)
         {
             var user = await base.CreateUserAsync(account, options);
-            if (user.Identity is ClaimsIdentity identity
+            if (account != null && user.Identity is ClaimsIdentity identity
                 && account.AdditionalProperties.TryGetValue(options.RoleClaim!, out var roles)
                 && roles is JsonElement { ValueKind: JsonValueKind.Array } array)
             {
