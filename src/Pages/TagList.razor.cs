@@ -276,6 +276,7 @@ namespace JoinWebUI.Pages
                     {
                         _requestError = true;
                         _requestErrorMessage = "Errore creazione nuovo tag";
+                        _addDialogOpen = _editDialogOpen = false;
                         return;
                     }
                 }
@@ -302,6 +303,7 @@ namespace JoinWebUI.Pages
                             //Errore
                             _requestError = true;
                             _requestErrorMessage = "Errore rinomina tag";
+                            _addDialogOpen = _editDialogOpen = false;
                             return;
                         }
                     }
@@ -310,8 +312,8 @@ namespace JoinWebUI.Pages
                 StateHasChanged();
             }
 
-            // Both flags close here after a success or a blank submit. A failed request returns
-            // earlier, so the popup stays open while the error is shown.
+            // Both flags close here after a success or a blank submit, and on the failure paths
+            // above, since the popup has already hidden itself.
             _addDialogOpen = _editDialogOpen = false;
         }
 

@@ -104,13 +104,16 @@ public class TagTests : JoinTestContext
     // Rules the jobs rest on.
 
     [Fact]
-    public void Create_with_a_used_name_is_refused()
+    public void Create_with_a_used_name_is_refused_and_the_next_create_works()
     {
         Apri();
         Bottone("icon-aggiungi-plus");
         Popup("Crea nuovo tag", "urgente");
         Attendi(() => Assert.Equal("Errore creazione nuovo tag", Errore()));
         Assert.Equal(["Gara", "Ristrutturazione", "Urgente"], Salvati());
+        Bottone("icon-aggiungi-plus");
+        Popup("Crea nuovo tag", "Collaudo");
+        Attendi(() => Assert.Contains("Collaudo", Salvati()));
     }
 
     [Fact]
