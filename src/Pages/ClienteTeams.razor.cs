@@ -96,8 +96,8 @@ namespace JoinWebUI.Pages
         private bool _showUserSearch;
 
         // Lista combo filtro utente
-        private List<NullableBoolChoices> _disabledChoices;
-        private List<NullableBoolChoices> _privacyChoices;
+        private List<NullableBoolChoices> _disabledChoices = [new() { Value = -1, Description = "Tutti" }, new() { Value = 0, BoolValue = false, Description = "No" }, new() { Value = 1, BoolValue = true, Description = "Sì" }];
+        private List<NullableBoolChoices> _privacyChoices = [new() { Value = -1, Description = "Tutti" }, new() { Value = 0, BoolValue = false, Description = "No" }, new() { Value = 1, BoolValue = true, Description = "Sì" }];
 
         // OnInitializedAsync override
         protected override async Task OnInitializedAsync()

@@ -71,8 +71,8 @@ public partial class ClienteUtenti : ComponentBase
 
    private bool _showTeamSearch = false;
 
-   private List<NullableBoolChoices> _disabledChoices;
-   private List<NullableBoolChoices> _privacyChoices;
+   private List<NullableBoolChoices> _disabledChoices = [new() { Value = -1, Description = "Tutti" }, new() { Value = 0, BoolValue = false, Description = "No" }, new() { Value = 1, BoolValue = true, Description = "Sì" }];
+   private List<NullableBoolChoices> _privacyChoices = [new() { Value = -1, Description = "Tutti" }, new() { Value = 0, BoolValue = false, Description = "No" }, new() { Value = 1, BoolValue = true, Description = "Sì" }];
 
    protected override async Task OnInitializedAsync()
    {
@@ -183,7 +183,7 @@ public partial class ClienteUtenti : ComponentBase
          ValidateNome(new InputEventArgs { Value = _editedName });
          _editedSurname = _gridU.SelectedRecords[0].Cognome ?? string.Empty;
          ValidateCognome(new InputEventArgs { Value = _editedSurname });
-         _editedEmail = _gridU.SelectedRecords[0].Email ?? string.Empty;
+         _editedEmail = (_gridU.SelectedRecords[0].Email ?? string.Empty).Split('@')[0];
          ValidateEmail(new InputEventArgs { Value = _editedEmail});
          _editDialogOpen = true;
          _addEditDialog.ShowAsync();

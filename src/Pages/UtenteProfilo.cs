@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
@@ -608,7 +609,7 @@ namespace JoinWebUI.Pages
                     await _dialogService.AlertAsync("Eliminazione effettuata.", "Utente eliminato");
                     // After a successful delete the user is sent to logout, because the current
                     // session belongs to an account that no longer exists.
-                    _navMan.NavigateTo("authentication/logout");
+                    _navMan.NavigateToLogout("authentication/logout");
                 }
                 else
                 {

@@ -39,7 +39,9 @@ public static class UtentiRoutes
         api.MapGet("utenti/get-by-opera", (Store s, Guid operaId) => Out(s, s.GruppiOf(operaId).SelectMany(g => g.Utenti)));
         api.MapGet("utenti/get-by-team", (Store s, Guid teamId) => Out(s, s.Teams.Where(t => t.Id == teamId).SelectMany(t => t.Utenti)));
         api.MapGet("utenti/get-by-gruppo", (Store s, Guid gruppoId) => Out(s, s.Gruppi.Where(g => g.Id == gruppoId).SelectMany(g => g.Utenti)));
-        api.MapGet("utenti/get-by-cliente", (Store s, Guid clienteId) => Out(s, s.Teams.Where(t => t.ClienteId == clienteId).SelectMany(t => t.Utenti)));
+        // The users of the client's teams and those whose e-mail is in one of its domains.
+        api.MapGet("utenti/get-by-cliente", (Store s, Guid clienteId) => Out(s, s.Teams.Where(t => t.ClienteId == clienteId).SelectMany(t => t.Utenti)
+            .Concat(s.Utenti.Where(x => s.Clienti.Any(c => c.Id == clienteId && c.DominiAssociati.Any(d => Store.Same(d, x.Email.Split('@')[^1])))).Select(x => x.Id))));
         api.MapGet("utenti/get-gruppo-opera-utenti-ids", (Store s, Guid gruppoId, Guid operaId) =>
             s.GruppiOf(operaId).Where(g => g.Id == gruppoId).SelectMany(g => g.Utenti).ToList());
         api.MapGet("utenti/get-utente-by-email/{email}", (Store s, string email) =>
@@ -56,6 +58,23 @@ public static class UtentiRoutes
         });
         api.MapPost("utenti/remove-utente-gruppo", (Store s, AssignUtenteGruppoDto dto) =>
             s.Gruppi.FirstOrDefault(g => g.Id == dto.GruppoId)?.Utenti.Remove(dto.UtenteId) == true ? Results.NoContent() : Results.NotFound());
+        // One's own account only: the id and the e-mail given must both be the caller's.
+        api.MapDelete("utenti", (Store s, ClaimsPrincipal u, Guid? id, string? email) =>
+        {
+            if (s.Caller(u) is not { } me || id == null && email == null || id != null && id != me.Id || email != null && !Store.Same(email, me.Email)) return Results.Forbid();
+            s.Utenti.Remove(me);
+            s.Teams.ForEach(t => t.Utenti.Remove(me.Id));
+            s.Gruppi.ForEach(g => g.Utenti.Remove(me.Id));
+            return Results.NoContent();
+        });
+        api.MapPost("utenti/assign-utente-team", (Store s, AssignUtenteTeamDto dto) =>
+        {
+            if (s.Teams.FirstOrDefault(t => t.Id == dto.TeamId) is not { } t || !s.Utenti.Any(x => x.Id == dto.UtenteId)) return Results.NotFound();
+            if (!t.Utenti.Contains(dto.UtenteId)) t.Utenti.Add(dto.UtenteId);
+            return Results.NoContent();
+        });
+        api.MapPost("utenti/remove-utente-team", (Store s, AssignUtenteTeamDto dto) =>
+            s.Teams.FirstOrDefault(t => t.Id == dto.TeamId)?.Utenti.Remove(dto.UtenteId) == true ? Results.NoContent() : Results.NotFound());
         api.MapPost("utenti/remove-utente-opera", (Store s, RemoveUtenteOperaDto dto) =>
         {
             if (!s.Opere.Any(o => o.Id == dto.OperaId)) return Results.NotFound();
