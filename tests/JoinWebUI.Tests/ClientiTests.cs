@@ -164,8 +164,8 @@ public class ClientiTests : JoinTestContext
         Premi("Settori associati al Cliente", "icon-edita");
         Scrivi(0, "Opere pubbliche");
         Click(Ok);
-        Attendi(() => Assert.Contains("Opere pubbliche", Voci("sectors")));
-        Assert.Equal(["Opere pubbliche", "Residenziale"], S.Settori.Where(x => x.ClienteId == Alfa).Select(x => x.Nome).Order());
+        Attendi(() => Assert.Equal(["Opere pubbliche", "Residenziale"], S.Settori.Where(x => x.ClienteId == Alfa).Select(x => x.Nome).Order()));
+        Assert.Contains("Opere pubbliche", Voci("sectors"));
     }
 
     [Fact]
