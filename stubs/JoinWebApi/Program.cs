@@ -46,6 +46,8 @@ api.MapTeams();
 api.MapProgetti();
 api.MapAllegati();
 api.MapComputo();
+api.MapInfoProgetto();
+api.MapFoglioDiCalcolo();
 app.Run();
 
 public partial class Program { }

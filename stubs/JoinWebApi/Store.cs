@@ -39,6 +39,10 @@ public class Store
     // Chunks of uploads still coming, by uploadGuid and chunk index.
     [JsonIgnore] public Dictionary<Guid, SortedDictionary<int, byte[]>> Chunks { get; } = new();
     public List<Computo> Computi { get; set; } = new();
+    public List<InfoProgetto> InfoProgetti { get; set; } = new();
+    // What the information sheets show that is derived from the rest of the store, by project, until get-info-clear.
+    [JsonIgnore] public Dictionary<Guid, List<InfoProgettoDto>> InfoDerivate { get; } = new();
+    public List<FoglioDiCalcolo> FogliDiCalcolo { get; set; } = new();
     [JsonIgnore] public string? LoadError { get; private set; }
 
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { ReadCommentHandling = JsonCommentHandling.Skip };
