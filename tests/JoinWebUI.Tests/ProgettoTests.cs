@@ -79,7 +79,7 @@ public class ProgettoTests : JoinTestContext
     public async Task Job33_the_information_sheet_by_group_with_the_rtf_as_text_and_cached()
     {
         Open();
-        Attendi(() => Assert.Contains("Oggetto dei lavori: Ampliamento della villa al piano primo con una nuova camera.", Info.TextContent));
+        Assert.Contains("Oggetto dei lavori: Ampliamento della villa al piano primo con una nuova camera.", Info.TextContent);
         Assert.Equal(["Dati generali", "Dati tecnici", "Documenti"], _page.FindAll("#progettoAccordion .e-acrdn-header").Select(h => h.TextContent));
         Assert.Contains("Importo lavori: 10.594,00 €", Info.TextContent);
         Assert.Contains("Elaborati: Tav. 01: Pianta piano terra;", Info.TextContent);
@@ -167,7 +167,7 @@ public class ProgettoTests : JoinTestContext
     }
 
     [Fact]
-    public void A_cached_rtf_is_read_from_local_storage_not_converted_again()
+    public void Another_project_reads_its_rtf_from_the_cache_shows_false_and_no_amount_without_a_bill()
     {
         JSInterop.Setup<bool>("localStorage.hasOwnProperty", _ => true).SetResult(true);
         JSInterop.Setup<string>("localStorage.getItem", _ => true).SetResult(JsonSerializer.Serialize(new DataPersistence { TextData = "Testo dalla cache" }));
@@ -178,7 +178,7 @@ public class ProgettoTests : JoinTestContext
     }
 
     [Fact]
-    public void A_project_without_sheet_or_workbook_says_no_data_and_opens_an_empty_grid()
+    public void A_project_without_sheet_or_workbook_shows_no_attributes_and_an_empty_grid()
     {
         Open(progetto: "80000000-0000-0000-0000-000000000004", caricato: () => Assert.Equal("spinnercontainer", Info.PreviousElementSibling!.ClassName));
         Assert.Equal("modulo-completo-vuoto", Info.ClassName);
