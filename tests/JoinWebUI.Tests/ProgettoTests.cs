@@ -114,8 +114,6 @@ public class ProgettoTests : JoinTestContext
 
         Clic("button", b => b.QuerySelector(".icon-aggiorna-header") != null);
         Attendi(() => Assert.Equal(8, Codici().Count));
-        // The sheet's refresh reloads its data but does not render it: the next event of the sheet (here a group opened) shows it.
-        Clic("#progettoAccordion .e-acrdn-header", h => h.TextContent == "Documenti");
         Attendi(() => Assert.Contains("Importo lavori: 11.594,00 €", Info.TextContent));
         Attendi(() => Assert.Contains(JSInterop.Invocations["console.info"], i => Equals(i.Arguments[0], "Aggiorna Foglio di Calcolo clicked")));
     }
