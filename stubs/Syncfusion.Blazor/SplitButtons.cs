@@ -68,7 +68,7 @@ public class DropDownMenuItems : SfSetting
         if (Button?.Open != true) return;
         b.OpenElement(0, "ul");
         b.AddAttribute(1, "class", "e-dropdown-popup e-ul");
-        b.AddAttribute(2, "style", "position:absolute;right:0;top:100%;z-index:1051;background:#fff;border:1px solid #ccc;list-style:none;margin:0;padding:4px 0;min-width:12rem;text-align:left");
+        b.AddAttribute(2, "style", "position:absolute;right:0;z-index:1051;background:#fff;border:1px solid #ccc;list-style:none;margin:0;padding:4px 0;min-width:12rem;text-align:left");
         b.AddContent(3, ChildContent);
         b.CloseElement();
     }
