@@ -35,7 +35,7 @@ namespace JoinWebUI.Pages
         [Inject] IMapper _mapper { get; set; } = null!;
         [Inject] JoinWebApiClient _apiClient { get; set; } = null!;
 
-        [CascadingParameter] public JoinWebUI.Models.UtenteModel? JoinUser { get; set; }
+        [CascadingParameter(Name = "JoinUser")] public JoinWebUI.Models.UtenteModel? JoinUser { get; set; }
         [Parameter] public Guid? ClienteId {  get; set; } = null;
         bool _adminMode;
 

@@ -46,6 +46,8 @@ api.MapTeams();
 api.MapProgetti();
 api.MapAllegati();
 api.MapComputo();
+api.MapLicenze();
+api.MapPermessi();
 app.Run();
 
 public partial class Program { }

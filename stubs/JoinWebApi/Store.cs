@@ -25,6 +25,13 @@ public class Allegato : AllegatoDto
     public byte[] Dati { get; set; } = [];
 }
 
+// A licence as the licence server decoded it, kept for its client until deleted.
+public class Licenza : LicenzaDto
+{
+    public Guid ClienteId { get; set; }
+    public bool Archiviata { get; set; }
+}
+
 public class Store
 {
     public List<ClienteDto> Clienti { get; set; } = new();
@@ -39,6 +46,10 @@ public class Store
     // Chunks of uploads still coming, by uploadGuid and chunk index.
     [JsonIgnore] public Dictionary<Guid, SortedDictionary<int, byte[]>> Chunks { get; } = new();
     public List<Computo> Computi { get; set; } = new();
+    public List<RuoloDto> Ruoli { get; set; } = new();
+    public List<PermessoDto> Permessi { get; set; } = new();
+    // Only keys the licence server accepted come in here: its stand-in refuses every key, and none is read from the seed.
+    [JsonIgnore] public List<Licenza> Licenze { get; } = new();
     [JsonIgnore] public string? LoadError { get; private set; }
 
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { ReadCommentHandling = JsonCommentHandling.Skip };

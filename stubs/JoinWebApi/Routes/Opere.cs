@@ -9,6 +9,7 @@ public static class OpereRoutes
     public static void MapOpere(this RouteGroupBuilder api)
     {
         api.MapGet("opere", (Store s, ClaimsPrincipal u) => s.OpereVisibili(s.Caller(u)).OrderBy(o => o.Nome).ToList());
+        api.MapGet("opere/get-by-settore", (Store s, Guid settoreId) => s.Opere.Where(o => o.SettoreId == settoreId).OrderBy(o => o.Nome).ToList());
         api.MapGet("opere/{id:guid}", (Store s, Guid id) => s.Opere.FirstOrDefault(o => o.Id == id) is { } o ? Results.Ok(o) : Results.NotFound());
         api.MapPost("opere", (Store s, OperaCreateDto dto) =>
         {
