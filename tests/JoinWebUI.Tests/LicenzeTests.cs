@@ -83,11 +83,13 @@ public class LicenzeTests : JoinTestContext
         Inserisci(" ABCD-1234-EFGH ");
         Assert.Null(Dialogo());
         // The failed request renders nothing itself: the refusal shows at the page's next render (here: trying again).
-        Attendi(() =>
+        SpinWait.SpinUntil(() =>
         {
+            Thread.Sleep(50);
             Click(() => Pulsante("Inserisci chiave"));
-            Assert.Equal("Errore inserimento/ripristino licenza - BadRequest", Errore());
-        });
+            return _cut.FindAll(".alert-danger").Count > 0;
+        }, TimeSpan.FromSeconds(10));
+        Assert.Equal("Errore inserimento/ripristino licenza - BadRequest", Errore());
         Assert.Contains("Nessuna licenza impostata", _cut.Markup);
         Assert.Empty(S.Licenze);
 
@@ -145,5 +147,18 @@ public class LicenzeTests : JoinTestContext
         Click(() => _cut.Find(".e-dlg-service .e-primary"));
         Attendi(() => Assert.Empty(Righe(Teams)));
         Assert.False(S.Teams.Single(t => t.Nome == "Progettazione").IsLicensed);
+    }
+
+    [Fact]
+    public void A_client_the_server_does_not_know_stops_the_load()
+    {
+        SignIn(Mario);
+        _cut = Render(b =>
+        {
+            b.OpenComponent<ClienteLicenze>(0);
+            b.AddComponentParameter(1, "ClienteId", (Guid?)Guid.NewGuid());
+            b.CloseComponent();
+        });
+        Attendi(() => Assert.Equal("Errore #1 - Cliente", Errore()));
     }
 }
