@@ -22,7 +22,7 @@ public class LicenzeTests : JoinTestContext
     private IRenderedComponent<IComponent> _cut = null!;
 
     // The page as MainLayout gives it: the signed-in user cascaded under the name "JoinUser".
-    private void Apri(string email, Guid cliente)
+    private void Apri(string email, Guid cliente, string pronto = "Amministrazione Clienti")
     {
         SignIn(email);
         var utente = Services.GetRequiredService<IAuthSyncService>().GetJoinUserInfoAsync().Result;
@@ -41,7 +41,7 @@ public class LicenzeTests : JoinTestContext
             }));
             b.CloseComponent();
         });
-        Attendi(() => Assert.Contains("Amministrazione Clienti", _cut.Markup));
+        Attendi(() => Assert.Contains(pronto, _cut.Markup));
     }
 
     private void Attendi(Action verifica)
@@ -50,37 +50,44 @@ public class LicenzeTests : JoinTestContext
         Renderer.Dispatcher.InvokeAsync(() => { }).Wait();
     }
 
-    private void Click(Func<IElement> find, bool ctrl = false) => _cut.InvokeAsync(() => find().Click(new MouseEventArgs { CtrlKey = ctrl })).Wait();
+    private void Click(Func<IElement> find) => _cut.InvokeAsync(() => find().Click(new MouseEventArgs())).Wait();
     private IElement Card(string titolo) => _cut.FindAll(".e-card").Single(c => c.QuerySelector(".e-card-header-title")!.TextContent == titolo);
     private IElement Bottone(string card, string icona) => Card(card).QuerySelectorAll(".e-card-header button").First(b => b.InnerHtml.Contains(icona));
     private IElement Pulsante(string testo) => _cut.FindAll("button").Single(b => b.TextContent.Trim() == testo);
     private string[] Righe(string card) => Card(card).QuerySelectorAll("tr.e-row").Select(r => r.QuerySelector("td")!.TextContent.Trim()).ToArray();
     private IElement? Dialogo() => _cut.FindAll(".e-dialog:not(.e-dlg-service)").SingleOrDefault(d => d.QuerySelector(".e-dlg-content") != null);
     private string Errore() => _cut.Find(".alert-danger").TextContent;
+    private void Ok() => Click(() => Dialogo()!.QuerySelectorAll("button").First(b => b.TextContent == "OK"));
+
+    // Gives the team a seat through the team search dialog.
+    private void Licenzia(string team)
+    {
+        Click(() => Bottone(Teams, "icon-aggiungi-plus"));
+        Attendi(() => Assert.Contains(team, Dialogo()!.TextContent));
+        Click(() => Dialogo()!.QuerySelectorAll("li").First(li => li.TextContent.Contains(team)));
+        Ok();
+        Attendi(() => Assert.Equal([team], Righe(Teams)));
+    }
 
     [Fact]
     public void Job47_view_a_client_with_no_licence()
     {
         Apri(Mario, Alfa);
         Assert.Contains("Nessuna licenza impostata", _cut.Markup);
+        // Alfa's two teams have a seat, but with no licence the page lists none.
         Assert.Empty(Righe(Teams));
         Assert.Empty(Righe(Archivio));
         Assert.Empty(_cut.FindAll(".alert-danger"));
-    }
-
-    private void Inserisci(string chiave)
-    {
-        Click(() => Pulsante("Inserisci chiave"));
-        Attendi(() => Assert.Contains("Inserisci chiave di licenza", Dialogo()!.TextContent));
-        _cut.InvokeAsync(() => Dialogo()!.QuerySelector("input")!.Input(chiave)).Wait();
-        Click(() => Dialogo()!.QuerySelectorAll("button").First(b => b.TextContent == "OK"));
     }
 
     [Fact]
     public void Job48_a_key_is_refused_by_the_licence_server_and_a_plain_admin_cannot_enter_one()
     {
         Apri(Sara, Alfa);
-        Inserisci(" ABCD-1234-EFGH ");
+        Click(() => Pulsante("Inserisci chiave"));
+        Attendi(() => Assert.Contains("Inserisci chiave di licenza", Dialogo()!.TextContent));
+        _cut.InvokeAsync(() => Dialogo()!.QuerySelector("input")!.Input(" ABCD-1234-EFGH ")).Wait();
+        Ok();
         Assert.Null(Dialogo());
         // The failed request renders nothing itself: the refusal shows at the page's next render (here: trying again).
         SpinWait.SpinUntil(() =>
@@ -124,11 +131,7 @@ public class LicenzeTests : JoinTestContext
     public void Job53_give_a_team_a_licence_seat()
     {
         Apri(Mario, Beta);
-        Click(() => Bottone(Teams, "icon-aggiungi-plus"));
-        Attendi(() => Assert.Contains("Strutture", Dialogo()!.TextContent));
-        Click(() => Dialogo()!.QuerySelectorAll("li").First(li => li.TextContent.Contains("Strutture")));
-        Click(() => Dialogo()!.QuerySelectorAll("button").First(b => b.TextContent == "OK"));
-        Attendi(() => Assert.Equal(["Strutture"], Righe(Teams)));
+        Licenzia("Strutture");
         Assert.True(S.Teams.Single(t => t.Nome == "Strutture").IsLicensed);
     }
 
@@ -136,11 +139,7 @@ public class LicenzeTests : JoinTestContext
     public void Job54_remove_the_licence_seat_after_the_confirm()
     {
         Apri(Mario, Alfa);
-        Click(() => Bottone(Teams, "icon-aggiungi-plus"));
-        Attendi(() => Assert.Contains("Progettazione", Dialogo()!.TextContent));
-        Click(() => Dialogo()!.QuerySelectorAll("li").First(li => li.TextContent.Contains("Progettazione")));
-        Click(() => Dialogo()!.QuerySelectorAll("button").First(b => b.TextContent == "OK"));
-        Attendi(() => Assert.Equal(["Progettazione"], Righe(Teams)));
+        Licenzia("Progettazione");
         Click(() => Card(Teams).QuerySelector("tr.e-row td")!);
         Click(() => Bottone(Teams, "icon-chiudi"));
         Attendi(() => Assert.Contains("Disassociare il team selezionato dalla licenza?", _cut.Find(".e-dlg-service").TextContent));
@@ -152,13 +151,7 @@ public class LicenzeTests : JoinTestContext
     [Fact]
     public void A_client_the_server_does_not_know_stops_the_load()
     {
-        SignIn(Mario);
-        _cut = Render(b =>
-        {
-            b.OpenComponent<ClienteLicenze>(0);
-            b.AddComponentParameter(1, "ClienteId", (Guid?)Guid.NewGuid());
-            b.CloseComponent();
-        });
-        Attendi(() => Assert.Equal("Errore #1 - Cliente", Errore()));
+        Apri(Mario, Guid.NewGuid(), "alert-danger");
+        Assert.Equal("Errore #1 - Cliente", Errore());
     }
 }

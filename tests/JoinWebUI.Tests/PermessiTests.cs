@@ -98,8 +98,10 @@ public class PermessiTests : JoinTestContext
         Click(() => _cut.FindAll("[role=tab]")[1]);
         Riga(Oggetti, "Architettonico");
         Attendi(() => Assert.Contains("Direzione lavori ~Lettore", Righe(SuoiSoggetti)));
-        Assert.Equal(["Amministratori Alfa ~Amministratore", "Progettazione", "Residenziale", "Condominio Via Roma", "Direzione lavori ~Lettore"],
-            Righe(SuoiSoggetti).Select(r => r.StartsWith("Progettazione ~Editore") ? "Progettazione" : r));
+        var righe = Righe(SuoiSoggetti);
+        Assert.Equal(["Amministratori Alfa ~Amministratore", "Residenziale", "Condominio Via Roma", "Direzione lavori ~Lettore"], righe.Where(r => !r.StartsWith("Progettazione")));
+        // Progettazione inherits Editore from its sector (this view also marks its non-inheritable Revisore as inherited).
+        Assert.StartsWith("Progettazione ~Editore", righe[1]);
     }
 
     [Fact]
