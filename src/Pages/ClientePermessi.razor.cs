@@ -1197,7 +1197,7 @@ namespace JoinWebUI.Pages
                     {
                         node.Ruoli[r.Id] = (_ruoli.Where(x => x.Id == r.Id).First().Inheritable ? RuoloValues.Inheritable : RuoloValues.NotInheritable);
                     }
-                    else if (pInherited.SelectMany(x => x.RuoliIds).Contains(r.Id))
+                    else if (r.Inheritable && pInherited.SelectMany(x => x.RuoliIds).Contains(r.Id))
                     {
                         node.Ruoli[r.Id] = RuoloValues.Inherited;
                     }

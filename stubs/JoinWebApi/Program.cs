@@ -48,6 +48,8 @@ api.MapAllegati();
 api.MapComputo();
 api.MapInfoProgetto();
 api.MapFoglioDiCalcolo();
+api.MapLicenze();
+api.MapPermessi();
 app.Run();
 
 public partial class Program { }
