@@ -8,6 +8,9 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using TokenIssuer = api::JoinWebApi.TokenIssuer;
 
+// The pages wait on the in-process API: one test at a time keeps their timing steady.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace JoinWebUI.Tests;
 
 /// <summary>
