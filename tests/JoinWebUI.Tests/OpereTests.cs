@@ -52,8 +52,13 @@ public class OpereTests : JoinTestContext
         cut.FindAll(".e-ddl li").Single(li => li.TextContent == voce).Click();
     }
 
-    private static void Spunta(IRenderedComponent<OperaEdit> cut, string tag) =>
-        cut.FindAll(".e-listbox-wrapper li").Single(li => li.TextContent == tag).Click();
+    private void Spunta(IRenderedComponent<OperaEdit> cut, string tag)
+    {
+        AngleSharp.Dom.IElement Voce() => cut.FindAll(".e-listbox-wrapper li").Single(li => li.TextContent == tag);
+        var prima = Voce().GetAttribute("aria-selected");
+        Voce().Click();
+        Attendi(cut, () => Assert.NotEqual(prima, Voce().GetAttribute("aria-selected")));
+    }
 
     private void NuovoTag(IRenderedComponent<OperaEdit> cut, string nome)
     {
