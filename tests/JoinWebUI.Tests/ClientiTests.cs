@@ -14,7 +14,6 @@ namespace JoinWebUI.Tests;
 /// <summary>Jobs 42-46 and 55-70: pick a client, its panel, domains, sectors, users and teams.</summary>
 public class ClientiTests : JoinTestContext
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     private static readonly Guid Alfa = G("10000000-0000-0000-0000-000000000001"), Beta = G("10000000-0000-0000-0000-000000000002"),
         Giulia = G("20000000-0000-0000-0000-000000000002"), Luca = G("20000000-0000-0000-0000-000000000003"),
         AmmAlfa = G("30000000-0000-0000-0000-000000000001"), Progettazione = G("30000000-0000-0000-0000-000000000002");
@@ -38,11 +37,7 @@ public class ClientiTests : JoinTestContext
     }
 
     // Waits for what the page shows, then until the renderer has finished the work in hand.
-    private void Attendi(Action verifica)
-    {
-        _cut.WaitForAssertion(verifica, Wait);
-        Renderer.Dispatcher.InvokeAsync(() => { }).Wait();
-    }
+    private void Attendi(Action verifica) => Attendi(_cut, verifica);
 
     // Finds and clicks on the renderer's thread, so that no render comes in between.
     private void Click(Func<IElement> find, bool ctrl = false) => _cut.InvokeAsync(() => find().Click(new MouseEventArgs { CtrlKey = ctrl })).Wait();

@@ -53,6 +53,13 @@ public abstract class JoinTestContext : BunitContext
         Auth.SetClaims(new Claim("email", email), new Claim("sub", TokenIssuer.Sub(email)));
     }
 
+    /// <summary>Waits for what the page shows, then until the renderer has finished the work in hand.</summary>
+    protected void Attendi<T>(IRenderedComponent<T> cut, Action verifica) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        cut.WaitForAssertion(verifica, TimeSpan.FromSeconds(10));
+        Renderer.Dispatcher.InvokeAsync(() => { }).Wait();
+    }
+
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);

@@ -12,7 +12,6 @@ namespace JoinWebUI.Tests;
 /// <summary>Jobs 6-11: the works list, search, delete, create and edit a work, a new tag from the edit page.</summary>
 public class OpereTests : JoinTestContext
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     private static readonly Guid Alfa = Guid.Parse("10000000-0000-0000-0000-000000000001");
     private static readonly Guid Villa = Guid.Parse("60000000-0000-0000-0000-000000000002");
     private Store S => Api.Services.GetRequiredService<Store>();
@@ -36,13 +35,6 @@ public class OpereTests : JoinTestContext
         var cut = Render<OperaEdit>(p => p.Add(x => x.OperaId, operaId));
         Attendi(cut, () => Assert.NotEmpty(cut.FindAll(".e-listbox-wrapper li")));
         return cut;
-    }
-
-    // Waits for what the page shows, then until the renderer has finished the work in hand.
-    private void Attendi<T>(IRenderedComponent<T> cut, Action verifica) where T : IComponent
-    {
-        cut.WaitForAssertion(verifica, Wait);
-        Renderer.Dispatcher.InvokeAsync(() => { }).Wait();
     }
 
     private void Scegli(IRenderedComponent<OperaEdit> cut, int dropDown, string voce)

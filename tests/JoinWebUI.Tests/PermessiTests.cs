@@ -43,11 +43,7 @@ public class PermessiTests : JoinTestContext
         });
     }
 
-    private void Attendi(Action verifica)
-    {
-        _cut.WaitForAssertion(verifica, TimeSpan.FromSeconds(10));
-        Renderer.Dispatcher.InvokeAsync(() => { }).Wait();
-    }
+    private void Attendi(Action verifica) => Attendi(_cut, verifica);
 
     private void Click(Func<IElement> find) => _cut.InvokeAsync(() => find().Click(new MouseEventArgs())).Wait();
     private IElement Card(string titolo) => _cut.FindAll(".e-card").Single(c => c.QuerySelector(".e-card-header-title")!.TextContent == titolo);

@@ -17,7 +17,6 @@ namespace JoinWebUI.Tests;
 /// <summary>Jobs 81-83: one's own profile, its claims, edit, disable or re-enable, delete.</summary>
 public class ProfiloTests : JoinTestContext
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     private Store S => Api.Services.GetRequiredService<Store>();
     private IRenderedComponent<IComponent> _cut = null!;
     private UtenteModel _utente = null!;
@@ -44,11 +43,7 @@ public class ProfiloTests : JoinTestContext
         Attendi(() => Assert.Contains("Profilo utente", _cut.Markup));
     }
 
-    private void Attendi(Action verifica)
-    {
-        _cut.WaitForAssertion(verifica, Wait);
-        Renderer.Dispatcher.InvokeAsync(() => { }).Wait();
-    }
+    private void Attendi(Action verifica) => Attendi(_cut, verifica);
 
     private void Do(Action a) => _cut.InvokeAsync(a).Wait();
     private IElement Bottone(string testo) => _cut.FindAll("button").Single(b => b.TextContent.Trim() == testo);

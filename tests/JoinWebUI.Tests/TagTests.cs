@@ -13,7 +13,6 @@ namespace JoinWebUI.Tests;
 /// <summary>Jobs 77-80: a client's tags, create, rename, delete.</summary>
 public class TagTests : JoinTestContext
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
     private static readonly Guid Alfa = Guid.Parse("10000000-0000-0000-0000-000000000001");
     private Store S => Api.Services.GetRequiredService<Store>();
     private IRenderedComponent<IComponent> _cut = null!;
@@ -33,11 +32,7 @@ public class TagTests : JoinTestContext
     }
 
     // Waits for what the page shows, then until the renderer has finished the work in hand.
-    private void Attendi(Action verifica)
-    {
-        _cut.WaitForAssertion(verifica, Wait);
-        Renderer.Dispatcher.InvokeAsync(() => { }).Wait();
-    }
+    private void Attendi(Action verifica) => Attendi(_cut, verifica);
 
     private string[] Nomi() => _cut.FindAll("#tags li").Select(li => li.TextContent.Trim()).ToArray();
     private string[] Salvati() => S.Tags.Where(t => t.ClienteId == Alfa).Select(t => t.Nome).Order().ToArray();
