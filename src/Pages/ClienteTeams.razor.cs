@@ -254,6 +254,9 @@ namespace JoinWebUI.Pages
 
             // Avviso che la dialog è in modifica o aggiunta
             _addDialogOpen = true;
+            // Each opening starts its checks from the values the dialog shows.
+            ValidateNome(new InputEventArgs { Value = _editedName });
+            InvalidAdmin = InvalidLicensed = false;
 
             // Apro la dialog
             _addEditDialog.ShowAsync();
@@ -274,6 +277,8 @@ namespace JoinWebUI.Pages
 
                 // Avviso che la dialog è in modifica o aggiunta
                 _editDialogOpen = true;
+                ValidateNome(new InputEventArgs { Value = _editedName });
+                InvalidAdmin = InvalidLicensed = false;
 
                 // Apro la dialog
                 _addEditDialog.ShowAsync();

@@ -63,6 +63,7 @@ public partial class ClienteUtenti : ComponentBase
    private string _editedName;
    private string _editedSurname;
    private string _editedEmail;
+   private string _editedDomain;
    private string AddEditDialogHeader => (_addDialogOpen) ? "Crea utente" : "Modifica utente";
    private bool InvalidName { get; set; } = false;
    private bool InvalidSurname { get; set; } = false;
@@ -184,6 +185,7 @@ public partial class ClienteUtenti : ComponentBase
          _editedSurname = _gridU.SelectedRecords[0].Cognome ?? string.Empty;
          ValidateCognome(new InputEventArgs { Value = _editedSurname });
          _editedEmail = (_gridU.SelectedRecords[0].Email ?? string.Empty).Split('@')[0];
+         _editedDomain = (_gridU.SelectedRecords[0].Email ?? string.Empty).Split('@').ElementAtOrDefault(1);
          ValidateEmail(new InputEventArgs { Value = _editedEmail});
          _editDialogOpen = true;
          _addEditDialog.ShowAsync();

@@ -698,6 +698,9 @@ namespace JoinWebUI.Pages
             // The list is loaded unfiltered. A caller that wants to keep the search text applies
             // _filter again afterwards.
             LoadFilteredAllegatiItems();
+            // The reloaded rows show unselected, so the selection and the panel it fills start empty.
+            _selectedAllegati.Clear();
+            RefreshListAllegatoProgetti();
         }
 
         private void RefreshListAllegatoProgetti()
@@ -966,11 +969,10 @@ namespace JoinWebUI.Pages
             
             if (selection != null && selection.Count > 0)
             {
-                // Selected rows are matched by Id against _filteredAllegati, which holds only root
-                // attachments. A selected record that is not at the root of that list therefore
-                // drops out of _selectedAllegati. The result is ordered by TextLine1, and Distinct
-                // keeps an attachment from being listed twice.
-                _selectedAllegati =_filteredAllegati.Join(
+                // Selected rows are matched by Id against _allegati, which holds child attachments
+                // as well as root ones. The result is ordered by TextLine1, and Distinct keeps an
+                // attachment from being listed twice.
+                _selectedAllegati =_allegati.Join(
                                 selection,
                                 f => f.Id,
                                 v => v.Id,

@@ -661,7 +661,7 @@ namespace JoinWebUI.Pages
         /// <summary>
         /// The user search dialog is shared by two tabs, and the active tab decides what the choice
         /// means. On the groups tab the user is assigned to the selected group, which
-        /// DisableNewGruppiUtenti guarantees exists. On the users tab the user is only added to the
+        /// DisableNewGruppiUtenti guarantees exists, and joins the work's users if new to them. On the users tab the user is only added to the
         /// local list, skipping duplicates by id.
         /// </summary>
         private async Task OnUserDialogOk(UtenteModel utente)
@@ -677,6 +677,7 @@ namespace JoinWebUI.Pages
                     if (result.Success)
                     {
                         _utentiGruppo.Add(utente);
+                        if (!_utenti.Select(u => u.Id).Contains(utente.Id)) _utenti.Add(utente);
                     }
                     break;
                 case 1: // Tab utenti
@@ -732,7 +733,7 @@ namespace JoinWebUI.Pages
         }
 
         /// <summary>
-        /// Tab 0 assigns the team to the selected group. Tab 2 only adds it to the local team list,
+        /// Tab 0 assigns the team to the selected group, and to the work's teams if new to them. Tab 2 only adds it to the local team list,
         /// skipping duplicates by id.
         /// </summary>
         private async Task OnTeamDialogOk(TeamModel team)
@@ -748,6 +749,7 @@ namespace JoinWebUI.Pages
                     if (result.Success)
                     {
                         _teamsGruppo.Add(team);
+                        if (!_teams.Select(t => t.Id).Contains(team.Id)) _teams.Add(team);
                     }
                     break;
                 case 2:

@@ -207,6 +207,8 @@ namespace JoinWebUI.Pages
             {
                 _tags.Add(t);
             }
+            // The list keeps the same tag highlighted by its id, so the selection follows it to the reloaded item.
+            _selectedTag = _tags.FirstOrDefault(t => t.IdString == _selectedTag?.IdString);
         }
 
         private void OnSelectedChanged(string[] selectedValues)

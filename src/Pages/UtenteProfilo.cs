@@ -180,6 +180,8 @@ namespace JoinWebUI.Pages
 
         private void RenderUserTab(RenderTreeBuilder builder)
         {
+            // After a failed initialization the banner shows and there is no form to edit.
+            if (_model == null) return;
             builder.OpenElement(28, "div");
             builder.AddAttribute(29, "id", "Join");
             builder.AddAttribute(30, "class", "control-section row");
@@ -457,7 +459,7 @@ namespace JoinWebUI.Pages
                 _requestError = true;
                 _requestMessage = "Errore #0 - Parametri utente";
                 // This path returns before StateHasChanged and before GetClaims, so _model stays
-                // null. The render code must tolerate that.
+                // null and the user tab shows no form.
                 return;
             }
             // On success the page re-renders once with the cloned model, breadcrumbs and claims.
@@ -608,8 +610,8 @@ namespace JoinWebUI.Pages
                     // logout.
                     await _dialogService.AlertAsync("Eliminazione effettuata.", "Utente eliminato");
                     // After a successful delete the user is sent to logout, because the current
-                    // session belongs to an account that no longer exists.
-                    _navMan.NavigateToLogout("authentication/logout");
+                    // session belongs to an account that no longer exists, and then to the home page.
+                    _navMan.NavigateToLogout("authentication/logout", "/");
                 }
                 else
                 {

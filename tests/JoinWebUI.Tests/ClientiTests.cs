@@ -39,8 +39,7 @@ public class ClientiTests : JoinTestContext
     // Waits for what the page shows, then until the renderer has finished the work in hand.
     private void Attendi(Action verifica) => Attendi(_cut, verifica);
 
-    // Finds and clicks on the renderer's thread, so that no render comes in between.
-    private void Click(Func<IElement> find, bool ctrl = false) => _cut.InvokeAsync(() => find().Click(new MouseEventArgs { CtrlKey = ctrl })).Wait();
+    private void Click(Func<IElement> find, bool ctrl = false) => Agisci(_cut, () => find().Click(new MouseEventArgs { CtrlKey = ctrl }));
     private IElement Card(string titolo) => _cut.FindAll(".e-card").Single(c => c.QuerySelector(".e-card-header-title")!.TextContent == titolo);
     private IElement Bottone(string card, string icona) => Card(card).QuerySelectorAll(".e-card-header button").First(b => b.InnerHtml.Contains(icona));
     private void Premi(string card, string icona) => Click(() => Bottone(card, icona));
@@ -55,14 +54,14 @@ public class ClientiTests : JoinTestContext
 
     private IElement Dialogo() => _cut.FindAll(".e-dialog:not(.e-dlg-service)").Single(d => d.QuerySelector(".e-dlg-content") != null);
     private IElement Ok() => Dialogo().QuerySelectorAll(".e-footer-content button").First(b => b.TextContent == "OK");
-    private void Scrivi(int casella, string testo) => _cut.InvokeAsync(() => Dialogo().QuerySelectorAll("input")[casella].Input(testo)).Wait();
+    private void Scrivi(int casella, string testo) => Agisci(_cut, () => Dialogo().QuerySelectorAll("input")[casella].Input(testo));
     private string Servizio() => _cut.Find(".e-dlg-service").TextContent;
     private void Conferma(string testo)
     {
         Attendi(() => Assert.Contains(testo, Servizio()));
         Click(() => _cut.Find(".e-dlg-service .e-primary"));
     }
-    private void Spunta(int casella, bool si) => _cut.InvokeAsync(() => Dialogo().QuerySelectorAll("input[type=checkbox]")[casella].Change(si)).Wait();
+    private void Spunta(int casella, bool si) => Agisci(_cut, () => Dialogo().QuerySelectorAll("input[type=checkbox]")[casella].Change(si));
 
     private void Scegli(string filtro, string voce)
     {
@@ -218,6 +217,18 @@ public class ClientiTests : JoinTestContext
     }
 
     [Fact]
+    public void Editing_a_user_of_the_second_domain_keeps_the_domain()
+    {
+        S.Utenti.Single(u => u.Nome == "Paolo").Email = "paolo.gialli@beta-ing.it";
+        Apri<ClienteUtenti>(Beta, "Gialli");
+        Riga(Utenti, "Paolo Gialli");
+        Premi(Utenti, "icon-edita");
+        Scrivi(0, "Paolino");
+        Click(Ok);
+        Attendi(() => Assert.Equal("paolo.gialli@beta-ing.it", S.Utenti.Single(u => u.Nome == "Paolino").Email));
+    }
+
+    [Fact]
     public void Job62_disable_a_user()
     {
         Apri<ClienteUtenti>(Alfa, "Verdi");
@@ -253,6 +264,7 @@ public class ClientiTests : JoinTestContext
     {
         Apri<ClienteTeams>(Alfa, "Progettazione");
         Premi(Teams, "icon-aggiungi-plus");
+        Assert.True(Ok().HasAttribute("disabled"));
         Scrivi(0, "progettazione");
         Assert.True(Ok().HasAttribute("disabled"));
         Scrivi(0, " ");
@@ -285,6 +297,12 @@ public class ClientiTests : JoinTestContext
         Premi(Teams, "icon-edita");
         Spunta(0, false);
         Assert.True(Ok().HasAttribute("disabled"));
+
+        // Cancelled, the refusal does not carry over to the next opening.
+        Click(() => Dialogo().QuerySelectorAll(".e-footer-content button").First(b => b.TextContent == "Annulla"));
+        Riga(Teams, "Progettazione");
+        Premi(Teams, "icon-edita");
+        Assert.False(Ok().HasAttribute("disabled"));
     }
 
     [Fact]

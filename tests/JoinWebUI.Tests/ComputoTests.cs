@@ -32,9 +32,9 @@ public class ComputoTests : JoinTestContext
     // Waits for the element (events on a busy renderer are queued, so the markup can lag behind a click).
     private void Clic(string css, int n = 0, Func<IElement, bool>? filtro = null)
     {
-        IElement? e = null;
-        Attendi(() => Assert.NotNull(e = _cut.FindAll(css).Where(filtro ?? (_ => true)).ElementAtOrDefault(n)));
-        e!.Click();
+        IElement? Trova() => _cut.FindAll(css).Where(filtro ?? (_ => true)).ElementAtOrDefault(n);
+        Attendi(() => Assert.NotNull(Trova()));
+        Agisci(_cut, () => Trova()!.Click());
     }
 
     private void Pulsante(string testo) =>
@@ -64,8 +64,8 @@ public class ComputoTests : JoinTestContext
         Clic(".voce-valori", 5);
         Attendi(() => Assert.Contains("Dettagli di \"C.01.001\"", _cut.Find(".e-dlg-header").TextContent));
         Assert.Contains("Gesso", _cut.Find(".e-dlg-content").TextContent);
-        _cut.FindAll(".voce-computo input[type=checkbox]")[0].Change(true);
-        _cut.FindAll(".voce-computo input[type=checkbox]")[5].Change(true);
+        Agisci(_cut, () => _cut.FindAll(".voce-computo input[type=checkbox]")[0].Change(true));
+        Agisci(_cut, () => _cut.FindAll(".voce-computo input[type=checkbox]")[5].Change(true));
         Pulsante("Mostra nel modello");
         Attendi(() => Assert.Equal(["1MuroPT0Nord0000000001", "1MuroPT0Sud00000000002", "1MuroPT0Tramezzo000003"], _in3D?.Select(g => g.GlobalId) ?? []));
     }

@@ -37,8 +37,7 @@ public class GruppiTests : JoinTestContext
 
     private IElement Card(string title) => _page.FindAll(".e-card").Single(c => c.QuerySelector(".e-card-header-title")!.TextContent == title);
     private string[] Items(string title) => Card(title).QuerySelectorAll("li .text").Select(e => e.TextContent).ToArray();
-    // Finds and clicks on the renderer's thread, so that no render comes in between.
-    private void Click(Func<IElement> find, bool ctrl = false) => _page.InvokeAsync(() => find().Click(new MouseEventArgs { CtrlKey = ctrl })).Wait();
+    private void Click(Func<IElement> find, bool ctrl = false) => Agisci(_page, () => find().Click(new MouseEventArgs { CtrlKey = ctrl }));
     private void Tab(int i) => Click(() => _page.FindAll("[role=tab]")[i]);
     private void Button(string title, string icon) => Click(() => Card(title).QuerySelectorAll("button").First(b => b.InnerHtml.Contains(icon)));
 
@@ -58,12 +57,12 @@ public class GruppiTests : JoinTestContext
     }
     private void Ok() => Click(() => Dialog().QuerySelectorAll(".e-footer-content button").First(b => b.TextContent == "OK"));
     private void Cerca() => Click(() => Dialog().QuerySelectorAll("button").First(b => b.TextContent == "Cerca"));
-    private void Type(string text) => _page.InvokeAsync(() => Dialog().QuerySelector("input")!.Input(text)).Wait();
+    private void Type(string text) => Agisci(_page, () => Dialog().QuerySelector("input")!.Input(text));
 
     private void Confirm(string message)
     {
         _confirm.WaitForAssertion(() => Assert.Contains(message, _confirm.Markup));
-        _confirm.InvokeAsync(() => _confirm.Find(".e-dlg-service .e-primary").Click()).Wait();
+        Agisci(_confirm, () => _confirm.Find(".e-dlg-service .e-primary").Click());
     }
 
     [Fact] // job 21
@@ -140,6 +139,7 @@ public class GruppiTests : JoinTestContext
         Assert.Contains(Luca, Members(Direzione));
 
         Tab(1);
+        Assert.Contains("Luca Verdi", Items("Utenti dell'opera"));
         Pick("Utenti dell'opera", "Mario Rossi");
         _page.WaitForAssertion(() => Assert.NotEmpty(Items("Gruppi dell'utente selezionato")));
         Button("Gruppi dell'utente selezionato", "icon-aggiungi-plus");

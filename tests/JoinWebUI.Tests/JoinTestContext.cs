@@ -60,6 +60,14 @@ public abstract class JoinTestContext : BunitContext
         Renderer.Dispatcher.InvokeAsync(() => { }).Wait();
     }
 
+    /// <summary>Finds and acts in one step on the renderer, so that no render of a page still loading comes in between.</summary>
+    protected static void Agisci<T>(IRenderedComponent<T> cut, Action azione) where T : Microsoft.AspNetCore.Components.IComponent =>
+        cut.InvokeAsync(azione).GetAwaiter().GetResult();
+
+    /// <summary>As above, and waits until the handler has ended, its loads included.</summary>
+    protected static void Agisci<T>(IRenderedComponent<T> cut, Func<Task> azione) where T : Microsoft.AspNetCore.Components.IComponent =>
+        cut.InvokeAsync(azione).GetAwaiter().GetResult();
+
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);

@@ -46,7 +46,7 @@ public class LicenzeTests : JoinTestContext
 
     private void Attendi(Action verifica) => Attendi(_cut, verifica);
 
-    private void Click(Func<IElement> find) => _cut.InvokeAsync(() => find().Click(new MouseEventArgs())).Wait();
+    private void Click(Func<IElement> find) => Agisci(_cut, () => find().Click(new MouseEventArgs()));
     private IElement Card(string titolo) => _cut.FindAll(".e-card").Single(c => c.QuerySelector(".e-card-header-title")!.TextContent == titolo);
     private IElement Bottone(string card, string icona) => Card(card).QuerySelectorAll(".e-card-header button").First(b => b.InnerHtml.Contains(icona));
     private IElement Pulsante(string testo) => _cut.FindAll("button").Single(b => b.TextContent.Trim() == testo);
@@ -82,7 +82,7 @@ public class LicenzeTests : JoinTestContext
         Apri(Sara, Alfa);
         Click(() => Pulsante("Inserisci chiave"));
         Attendi(() => Assert.Contains("Inserisci chiave di licenza", Dialogo()!.TextContent));
-        _cut.InvokeAsync(() => Dialogo()!.QuerySelector("input")!.Input(" ABCD-1234-EFGH ")).Wait();
+        Agisci(_cut, () => Dialogo()!.QuerySelector("input")!.Input(" ABCD-1234-EFGH "));
         Ok();
         Assert.Null(Dialogo());
         Attendi(() => Assert.Equal("Errore inserimento/ripristino licenza - BadRequest", Errore()));

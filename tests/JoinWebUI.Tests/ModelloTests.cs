@@ -25,8 +25,7 @@ public class ModelloTests : JoinTestContext
     }
 
     private static string Row(long id) => $"#spaziale_{Modello}-{id} td:nth-child(2)";
-    private static void Run(IRenderedComponent<IfcViewerWrapper> cut, Action action) => cut.InvokeAsync(action).Wait();
-    private static void Click(IRenderedComponent<IfcViewerWrapper> cut, Func<AngleSharp.Dom.IElement> find) => Run(cut, () => find().Click());
+    private static void Click(IRenderedComponent<IfcViewerWrapper> cut, Func<AngleSharp.Dom.IElement> find) => Agisci(cut, () => find().Click());
     private static void Click(IRenderedComponent<IfcViewerWrapper> cut, string selector) => Click(cut, () => cut.Find(selector));
     private static void Press(IRenderedComponent<IfcViewerWrapper> cut, string text) => Click(cut, () => cut.FindAll("button").First(b => b.TextContent == text));
     private static string[] Viewer(IRenderedComponent<IfcViewerWrapper> cut) => cut.FindAll("#openBimViewer li").Select(l => l.TextContent).ToArray();
@@ -50,7 +49,7 @@ public class ModelloTests : JoinTestContext
         Press(cut, "Mostra tutto");
         Assert.Contains("IFCWALL Tramezzo", Viewer(cut));
 
-        Run(cut, () => cut.Find(".ifc-spaces input").Change(true));
+        Agisci(cut, () => cut.Find(".ifc-spaces input").Change(true));
         Assert.Equal(["IFCSPACE Soggiorno", "IFCSPACE Cucina"], Viewer(cut)[..2]);
         Click(cut, "#openBimViewer li[data-express-id='21']");
         Assert.Contains("2LocalePT0Cucina000002", Panel(cut));
@@ -60,7 +59,7 @@ public class ModelloTests : JoinTestContext
     public void Job40_highlight_by_GlobalId_before_the_tab_shows_then_send_to_the_bill()
     {
         var cut = Open(visible: false);
-        Run(cut, () => cut.Instance.HighlightByGlobalIDs(
+        Agisci(cut, () => cut.Instance.HighlightByGlobalIDs(
             [new() { IfcModelKey = Modello, GlobalId = "1MuroPT0Tramezzo000003" }, new() { IfcModelKey = Modello, GlobalId = "1MuroP10Sud00000000005" }]));
         cut.Render(p => p.Add(x => x.Visible, true));
         cut.WaitForAssertion(() => Assert.Equal(["12", "14"], cut.FindAll("#openBimViewer li.ifc-highlighted").Select(l => l.GetAttribute("data-express-id"))),

@@ -37,7 +37,7 @@ public class OperaDetailsTests : JoinTestContext
     private List<string> Rows(string card) => Card(card).QuerySelectorAll("tr.e-row").Select(r => r.TextContent).ToList();
     private IElement Row(string card, string text) => Card(card).QuerySelectorAll("tr.e-row").First(r => r.TextContent.Contains(text));
     private void Click(Func<IElement> find, bool twice = false) =>
-        _page.InvokeAsync(() => { if (twice) find().DoubleClick(); else find().Click(); }).Wait();
+        Agisci(_page, () => { if (twice) find().DoubleClick(); else find().Click(); });
     private void Select(string card, string text) => Click(() => Row(card, text).QuerySelector("td")!);
     private void Press(string card, string icon) => Click(() => Card(card).QuerySelector("." + icon)!.ParentElement!);
 
@@ -72,9 +72,9 @@ public class OperaDetailsTests : JoinTestContext
     public void Job13_filters_projects_and_attachments_by_text()
     {
         Open();
-        _page.Find("#SearchBox").Input("STRUTT");
+        Agisci(_page, () => _page.Find("#SearchBox").Input("STRUTT"));
         _page.WaitForAssertion(() => Assert.Equal(["StrutturaleProgetto delle strutture"], Rows("Progetti opera")));
-        _page.Find("#SearchBox").Input("capitol");
+        Agisci(_page, () => _page.Find("#SearchBox").Input("capitol"));
         _page.WaitForAssertion(() => Assert.Empty(Rows("Progetti opera")));
         Assert.StartsWith("Capitolato.pdf", Assert.Single(Rows("Allegati opera")));
     }
@@ -141,6 +141,12 @@ public class OperaDetailsTests : JoinTestContext
         Assert.Equal("Capitolato.pdf", call.Arguments[0]);
         var bytes = await Api.CreateClient().GetByteArrayAsync((string)call.Arguments[1]!);
         Assert.StartsWith("Capitolato speciale", Encoding.UTF8.GetString(bytes));
+
+        // A child attachment, under its parent in the tree, is selected like a root one.
+        Select("Allegati opera", "allegato A");
+        Assert.Equal(["StrutturaleProgetto delle strutture"], Rows("Progetti che usano l'allegato selezionato"));
+        Press("Allegati opera", "icon-download-file");
+        Assert.Equal("Relazione tecnica - allegato A.pdf", JSInterop.Invocations["downloadFileFromUrl"][^1].Arguments[0]);
     }
 
     [Fact]
@@ -151,6 +157,14 @@ public class OperaDetailsTests : JoinTestContext
         Press("Allegati opera", "icon-elimina");
         _page.WaitForAssertion(() => Assert.DoesNotContain(Rows("Allegati opera"), r => r.StartsWith("Relazione")));
         Assert.DoesNotContain(Db.Allegati, a => a.FileName.StartsWith("Relazione tecnica"));
+
+        // The reloaded list shows nothing selected, so Delete has nothing left to delete.
+        Attendi(_page, () => Assert.Empty(Rows("Progetti che usano l'allegato selezionato")));
+        Select("Allegati opera", "Capitolato.pdf");
+        Press("Allegati opera", "icon-aggiorna");
+        Attendi(_page, () => Assert.Empty(Rows("Progetti che usano l'allegato selezionato")));
+        Press("Allegati opera", "icon-elimina");
+        Assert.Contains(Db.Allegati, a => a.FileName == "Capitolato.pdf");
     }
 
     [Fact]

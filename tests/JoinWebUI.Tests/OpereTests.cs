@@ -39,25 +39,25 @@ public class OpereTests : JoinTestContext
 
     private void Scegli(IRenderedComponent<OperaEdit> cut, int dropDown, string voce)
     {
-        cut.FindAll(".e-ddl .e-input")[dropDown].Click();
+        Agisci(cut, () => cut.FindAll(".e-ddl .e-input")[dropDown].Click());
         Attendi(cut, () => Assert.Contains(cut.FindAll(".e-ddl li"), li => li.TextContent == voce));
-        cut.FindAll(".e-ddl li").Single(li => li.TextContent == voce).Click();
+        Agisci(cut, () => cut.FindAll(".e-ddl li").Single(li => li.TextContent == voce).Click());
     }
 
     private void Spunta(IRenderedComponent<OperaEdit> cut, string tag)
     {
         AngleSharp.Dom.IElement Voce() => cut.FindAll(".e-listbox-wrapper li").Single(li => li.TextContent == tag);
         var prima = Voce().GetAttribute("aria-selected");
-        Voce().Click();
+        Agisci(cut, () => Voce().Click());
         Attendi(cut, () => Assert.NotEqual(prima, Voce().GetAttribute("aria-selected")));
     }
 
     private void NuovoTag(IRenderedComponent<OperaEdit> cut, string nome)
     {
-        cut.FindAll("button").Single(b => b.TextContent == "Aggiungi nuovo tag").Click();
+        Agisci(cut, () => cut.FindAll("button").Single(b => b.TextContent == "Aggiungi nuovo tag").Click());
         Attendi(cut, () => cut.Find(".e-dialog input"));
-        if (nome != "") cut.Find(".e-dialog input").Input(nome);
-        cut.FindAll(".e-dialog button").Single(b => b.TextContent == "OK").Click();
+        if (nome != "") Agisci(cut, () => cut.Find(".e-dialog input").Input(nome));
+        Agisci(cut, () => cut.FindAll(".e-dialog button").Single(b => b.TextContent == "OK").Click());
     }
 
     [Fact]
@@ -75,9 +75,9 @@ public class OpereTests : JoinTestContext
     public void Job7_search_by_tag_and_show_the_tags()
     {
         var cut = Lista();
-        cut.Find("#SearchBox").Input("tag:gara");
+        Agisci(cut, () => cut.Find("#SearchBox").Input("tag:gara"));
         Attendi(cut, () => Assert.Equal(["Ponte sul Serio"], Titoli(cut)));
-        cut.Find(".e-switch-wrapper input").Change(true);
+        Agisci(cut, () => cut.Find(".e-switch-wrapper input").Change(true));
         Attendi(cut, () => Assert.Equal(["Gara", "Urgente"], cut.FindAll(".badge-tag").Select(b => b.TextContent).Order()));
     }
 
@@ -85,9 +85,9 @@ public class OpereTests : JoinTestContext
     public void Job8_delete_a_work_after_the_confirm()
     {
         var cut = Lista();
-        cut.FindAll(".e-card").Single(c => c.QuerySelector(".e-card-header-title")!.TextContent == "Villa Colli").QuerySelector("button")!.Click();
+        Agisci(cut, () => cut.FindAll(".e-card").Single(c => c.QuerySelector(".e-card-header-title")!.TextContent == "Villa Colli").QuerySelector("button")!.Click());
         Attendi(cut, () => Assert.Contains("Sei sicuro di eliminare l'opera “Villa Colli”", cut.Find(".e-dialog").TextContent));
-        cut.FindAll(".e-dialog button").Single(b => b.TextContent == "OK").Click();
+        Agisci(cut, () => cut.FindAll(".e-dialog button").Single(b => b.TextContent == "OK").Click());
         Attendi(cut, () => Assert.DoesNotContain("Villa Colli", Titoli(cut)));
         Assert.DoesNotContain(S.Opere, o => o.Id == Villa);
     }
@@ -97,10 +97,10 @@ public class OpereTests : JoinTestContext
     {
         var cut = Edit("/opere/create?clienteId=" + Alfa);
         Scegli(cut, 1, "Infrastrutture");
-        cut.FindAll("input.e-input")[0].Change("Scuola Media");
-        cut.FindAll("input.e-input")[1].Change("Nuovo plesso");
+        Agisci(cut, () => cut.FindAll("input.e-input")[0].Change("Scuola Media"));
+        Agisci(cut, () => cut.FindAll("input.e-input")[1].Change("Nuovo plesso"));
         Spunta(cut, "Gara");
-        cut.Find("form").Submit();
+        Agisci(cut, () => cut.Find("form").Submit());
         Attendi(cut, () => Assert.EndsWith("/opere", Nav.Uri));
         var o = S.Opere.Single(x => x.Nome == "Scuola Media");
         Assert.Equal(("Infrastrutture", "Nuovo plesso", Alfa), (S.Settori.Single(x => x.Id == o.SettoreId).Nome, o.Descrizione, o.ClienteId));
@@ -111,11 +111,11 @@ public class OpereTests : JoinTestContext
     public void Job10_edit_name_description_and_tags()
     {
         var cut = Edit($"/opere/{Villa}/edit", Villa);
-        cut.FindAll("input.e-input")[0].Change("Villa Colli Alti");
-        cut.FindAll("input.e-input")[1].Change("Solo ampliamento");
+        Agisci(cut, () => cut.FindAll("input.e-input")[0].Change("Villa Colli Alti"));
+        Agisci(cut, () => cut.FindAll("input.e-input")[1].Change("Solo ampliamento"));
         Spunta(cut, "Ristrutturazione");
         Spunta(cut, "Urgente");
-        cut.Find("form").Submit();
+        Agisci(cut, () => cut.Find("form").Submit());
         Attendi(cut, () => Assert.EndsWith($"/opere/{Villa}", Nav.Uri));
         var o = S.Opere.Single(x => x.Id == Villa);
         Assert.Equal(("Villa Colli Alti", "Solo ampliamento"), (o.Nome, o.Descrizione));
@@ -143,7 +143,7 @@ public class OpereTests : JoinTestContext
     public void Search_terms_tag_and_nome(string testo, string attese)
     {
         var cut = Lista();
-        cut.Find("#SearchBox").Input(testo);
+        Agisci(cut, () => cut.Find("#SearchBox").Input(testo));
         Attendi(cut, () => Assert.Equal(attese, string.Join(", ", Titoli(cut))));
     }
 
@@ -162,8 +162,8 @@ public class OpereTests : JoinTestContext
     {
         var cut = Edit("/opere/create?clienteId=" + Alfa);
         Scegli(cut, 1, "Residenziale");
-        cut.FindAll("input.e-input")[0].Change("villa colli");
-        cut.Find("form").Submit();
+        Agisci(cut, () => cut.FindAll("input.e-input")[0].Change("villa colli"));
+        Agisci(cut, () => cut.Find("form").Submit());
         Attendi(cut, () => Assert.Equal("Esiste già un'opera con il nome specificato", cut.Find(".alert-danger").TextContent));
         Assert.Single(S.Opere, o => o.Nome.Equals("Villa Colli", StringComparison.OrdinalIgnoreCase));
     }

@@ -45,7 +45,7 @@ public class PermessiTests : JoinTestContext
 
     private void Attendi(Action verifica) => Attendi(_cut, verifica);
 
-    private void Click(Func<IElement> find) => _cut.InvokeAsync(() => find().Click(new MouseEventArgs())).Wait();
+    private void Click(Func<IElement> find) => Agisci(_cut, () => find().Click(new MouseEventArgs()));
     private IElement Card(string titolo) => _cut.FindAll(".e-card").Single(c => c.QuerySelector(".e-card-header-title")!.TextContent == titolo);
     private IElement Bottone(string card, string icona) => Card(card).QuerySelectorAll(".e-card-header button").First(b => b.InnerHtml.Contains(icona));
     private void Premi(string card, string icona) => Click(() => Bottone(card, icona));
@@ -73,8 +73,8 @@ public class PermessiTests : JoinTestContext
         Tendina(etichetta);
         Click(() => Dialogo().QuerySelectorAll(".e-popup-open li").First(li => li.TextContent == voce));
     }
-    private void Spunta(string ruolo, bool si) => _cut.InvokeAsync(() => Dialogo().QuerySelectorAll("tr.e-row")
-        .First(r => r.TextContent.Contains(ruolo)).QuerySelector("input[type=checkbox]")!.Change(si)).Wait();
+    private void Spunta(string ruolo, bool si) => Agisci(_cut, () => Dialogo().QuerySelectorAll("tr.e-row")
+        .First(r => r.TextContent.Contains(ruolo)).QuerySelector("input[type=checkbox]")!.Change(si));
 
     [Fact]
     public void Job71_by_subject_explicit_roles_and_those_inherited_down_the_tree()

@@ -45,14 +45,13 @@ public class ProfiloTests : JoinTestContext
 
     private void Attendi(Action verifica) => Attendi(_cut, verifica);
 
-    private void Do(Action a) => _cut.InvokeAsync(a).Wait();
     private IElement Bottone(string testo) => _cut.FindAll("button").Single(b => b.TextContent.Trim() == testo);
     private IElement? Abilitazione() => _cut.FindAll("input[type=checkbox]").FirstOrDefault();
-    private void Salva() => Do(() => _cut.Find("form").Submit());
+    private void Salva() => Agisci(_cut, () => _cut.Find("form").Submit());
     private void Conferma(string testo)
     {
         Attendi(() => Assert.Contains(testo, _cut.Find(".e-dlg-service").TextContent));
-        Do(() => _cut.Find(".e-dlg-service .e-primary").Click());
+        Agisci(_cut, () => _cut.Find(".e-dlg-service .e-primary").Click());
     }
 
     [Fact]
@@ -60,7 +59,7 @@ public class ProfiloTests : JoinTestContext
     {
         Apri("mario.rossi@example.com");
         Assert.Equal(["Mario", "Rossi", "mario.rossi@example.com"], _cut.FindAll("form input.e-input").Select(i => i.GetAttribute("value")));
-        Do(() => _cut.FindAll("[role=tab]")[1].Click());
+        Agisci(_cut, () => _cut.FindAll("[role=tab]")[1].Click());
         var righe = _cut.FindAll("[role=tabpanel]")[1].QuerySelectorAll("tr.e-row").Select(r => string.Join("=", r.QuerySelectorAll("td").Select(td => td.TextContent.Trim()))).ToList();
         Assert.Equal("Sorgente di autenticazione=QuataNia", righe[0]);
         Assert.Contains("email=mario.rossi@example.com", righe);
@@ -70,8 +69,8 @@ public class ProfiloTests : JoinTestContext
     public void Job82_edit_own_name_and_disable_the_account()
     {
         Apri("mario.rossi@example.com");
-        Do(() => _cut.FindAll("form input.e-input")[0].Change("Marco"));
-        Do(() => Abilitazione()!.Change(false));
+        Agisci(_cut, () => _cut.FindAll("form input.e-input")[0].Change("Marco"));
+        Agisci(_cut, () => Abilitazione()!.Change(false));
         Salva();
         Conferma("Confermi di voler disabilitare la tua utenza JoinWeb?");
         Attendi(() => Assert.Contains("Salvataggio completato", _cut.Find(".alert-success").TextContent));
@@ -82,7 +81,7 @@ public class ProfiloTests : JoinTestContext
     public void Re_enabling_asks_no_confirm()
     {
         Apri("anna.neri@example.com");
-        Do(() => Abilitazione()!.Change(true));
+        Agisci(_cut, () => Abilitazione()!.Change(true));
         Salva();
         Attendi(() => Assert.Contains("Salvataggio completato", _cut.Find(".alert-success").TextContent));
         Assert.False(S.Utenti.Single(u => u.Id == _utente.Id).Disabled);
@@ -98,16 +97,24 @@ public class ProfiloTests : JoinTestContext
     }
 
     [Fact]
+    public void Another_users_id_shows_the_banner_and_no_form()
+    {
+        Apri("mario.rossi@example.com", Guid.Parse("20000000-0000-0000-0000-000000000002"));
+        Assert.Equal("Errore #0 - Parametri utente", _cut.Find(".alert-danger").TextContent.Trim());
+        Assert.Empty(_cut.FindAll("form"));
+    }
+
+    [Fact]
     public void Job83_delete_own_account_then_signed_out()
     {
         Apri("giulia.bianchi@example.com");
-        Do(() => Bottone("Elimina utente").Click());
+        Agisci(_cut, () => Bottone("Elimina utente").Click());
         Conferma("Eliminare l'utente?");
         Conferma("Sei veramente sicuro di voler cancellare il tuo account?");
         Conferma("Eliminazione effettuata.");
         var nav = Services.GetRequiredService<NavigationManager>();
         Attendi(() => Assert.EndsWith("authentication/logout", nav.Uri));
-        Assert.NotNull(((BunitNavigationManager)nav).History.First().Options.HistoryEntryState);
+        Assert.Contains("\"returnUrl\":\"/\"", ((BunitNavigationManager)nav).History.First().Options.HistoryEntryState);
         Assert.DoesNotContain(S.Utenti, u => u.Id == _utente.Id);
         Assert.DoesNotContain(S.Teams, t => t.Utenti.Contains(_utente.Id));
     }

@@ -46,9 +46,9 @@ public class ProgettoTests : JoinTestContext
 
     private void Clic(string css, Func<IElement, bool>? filtro = null)
     {
-        IElement? e = null;
-        Attendi(() => Assert.NotNull(e = _page.FindAll(css).FirstOrDefault(filtro ?? (_ => true))));
-        e!.Click();
+        IElement? Trova() => _page.FindAll(css).FirstOrDefault(filtro ?? (_ => true));
+        Attendi(() => Assert.NotNull(Trova()));
+        Agisci(_page, () => Trova()!.Click());
     }
 
     private void Pulsante(string testo) => Clic("button", b => b.TextContent.Trim() == testo && b.Closest("[hidden]") == null && !b.HasAttribute("disabled"));
@@ -140,8 +140,8 @@ public class ProgettoTests : JoinTestContext
     {
         Open();
         Scegli("2");
-        _page.FindAll("#cardComputo .voce-computo input[type=checkbox]")[1].Change(true);
-        _page.FindAll("#cardComputo .voce-computo input[type=checkbox]")[2].Change(true);
+        Agisci(_page, () => _page.FindAll("#cardComputo .voce-computo input[type=checkbox]")[1].Change(true));
+        Agisci(_page, () => _page.FindAll("#cardComputo .voce-computo input[type=checkbox]")[2].Change(true));
         Pulsante("Mostra nel modello");
         Attendi(() => Assert.Equal("cardIfc", Vista()));
         Attendi(() => Assert.Equal(["12", "13", "14"], _page.FindAll("#openBimViewer li.ifc-highlighted").Select(l => l.GetAttribute("data-express-id"))));

@@ -29,12 +29,12 @@ public class StartTests : JoinTestContext
 
     /// <summary>Waits until the menu item, opened from the menu button, passes the check.</summary>
     private void MenuItem(IRenderedComponent<App> app, string id, Action<AngleSharp.Dom.IElement> check) =>
-        app.WaitForAssertion(() =>
+        app.WaitForAssertion(() => Agisci(app, () =>
         {
             if (app.FindAll("li#" + id).Count == 0)
                 app.Find(".e-dropdown-btn").Click();
             check(app.Find("li#" + id));
-        }, Wait);
+        }), Wait);
 
     [Fact]
     public void Home_signed_out_shows_the_login_button()
@@ -91,12 +91,12 @@ public class StartTests : JoinTestContext
         var nav = Services.GetRequiredService<NavigationManager>();
         app.WaitForAssertion(() => Assert.EndsWith("/authentication/register", nav.Uri), Wait);
         app.WaitForAssertion(() => Assert.NotNull(app.Find("form")), Wait);
-        app.Find("input[placeholder=Nome]").Input("Nuovo");
-        app.Find("input[placeholder=Cognome]").Input("Utente");
+        Agisci(app, () => app.Find("input[placeholder=Nome]").Input("Nuovo"));
+        Agisci(app, () => app.Find("input[placeholder=Cognome]").Input("Utente"));
         Assert.True(app.Find("button[type=submit]").HasAttribute("disabled"));
-        app.Find("input[type=checkbox]").Change(true);
+        Agisci(app, () => app.Find("input[type=checkbox]").Change(true));
         app.WaitForAssertion(() => Assert.False(app.Find("button[type=submit]").HasAttribute("disabled")), Wait);
-        app.Find("form").Submit();
+        Agisci(app, () => app.Find("form").Submit());
         app.WaitForAssertion(() => Assert.Contains("Registrazione completata.", app.Markup), Wait);
         var stored = Services.GetRequiredService<JoinWebApiClient>().JsonGetAsync<JoinWebUI.Models.UtenteModel>("utenti/get-utente-attuale").Result.ResponseContentData!;
         Assert.Equal(("Nuovo", "Utente", true), (stored.Nome, stored.Cognome, stored.PrivacyConsent));

@@ -36,19 +36,20 @@ public class TagTests : JoinTestContext
 
     private string[] Nomi() => _cut.FindAll("#tags li").Select(li => li.TextContent.Trim()).ToArray();
     private string[] Salvati() => S.Tags.Where(t => t.ClienteId == Alfa).Select(t => t.Nome).Order().ToArray();
-    private void Bottone(string icona) => _cut.Find($"#tags .{icona}").ParentElement!.Click();
+    private void Bottone(string icona) => Agisci(_cut, () => _cut.Find($"#tags .{icona}").ParentElement!.Click());
+    private void Aggiorna() => Agisci(_cut, () => _cut.Find("#tags .icon-aggiorna").ParentElement!.ClickAsync(new()));
 
     private void Seleziona(string nome)
     {
-        _cut.FindAll("#tags li").Single(li => li.TextContent.Trim() == nome).Click();
+        Agisci(_cut, () => _cut.FindAll("#tags li").Single(li => li.TextContent.Trim() == nome).Click());
         Attendi(() => Assert.Equal("true", _cut.FindAll("#tags li").Single(li => li.TextContent.Trim() == nome).GetAttribute("aria-selected")));
     }
 
     private void Popup(string titolo, string nome)
     {
         Attendi(() => Assert.Equal(titolo, _cut.Find(".e-dlg-header").TextContent.Trim()));
-        _cut.Find(".e-dialog input").Input(nome);
-        _cut.FindAll(".e-dialog button").Single(b => b.TextContent == "OK").Click();
+        Agisci(_cut, () => _cut.Find(".e-dialog input").Input(nome));
+        Agisci(_cut, () => _cut.FindAll(".e-dialog button").Single(b => b.TextContent == "OK").Click());
     }
 
     private string Errore() => _cut.Find(".alert-danger").TextContent;
@@ -76,6 +77,7 @@ public class TagTests : JoinTestContext
     {
         Apri();
         Seleziona("Gara");
+        Aggiorna();
         Bottone("icon-edita");
         Assert.Equal("Gara", _cut.Find(".e-dialog input").GetAttribute("value"));
         Popup("Rinomina tag", "Appalto");
@@ -88,9 +90,10 @@ public class TagTests : JoinTestContext
     {
         Apri();
         Seleziona("Urgente");
+        Aggiorna();
         Bottone("icon-elimina");
         Attendi(() => Assert.Contains("Eliminare il tag 'Urgente'?", _cut.Find(".e-dlg-service").TextContent));
-        _cut.FindAll(".e-dlg-service button").Single(b => b.TextContent == "Sì").Click();
+        Agisci(_cut, () => _cut.FindAll(".e-dlg-service button").Single(b => b.TextContent == "Sì").Click());
         Attendi(() => Assert.DoesNotContain("Urgente", Nomi()));
         Assert.Equal(["Gara", "Ristrutturazione"], Salvati());
         Assert.DoesNotContain(S.Opere, o => o.TagIds.Contains(Guid.Parse("50000000-0000-0000-0000-000000000001")));
