@@ -504,9 +504,9 @@ namespace JoinWebUI.Pages
 
                         uploader.OpenComponent<UploaderAsyncSettings>(22);
                         uploader.AddAttribute(23, "SaveUrl", UploadProgettiUrl);
-                        // Project files are sent in chunks of 5,000,000 bytes. For example, a 12
-                        // MB file goes in three requests.
-                        uploader.AddAttribute(24, "ChunkSize", 5000000d);
+                        // Project files are sent in chunks of _fileChunkSize bytes, the chunk size
+                        // OnBeforeUpload tells the server. For example, a 12 MB file goes in 12 requests.
+                        uploader.AddAttribute(24, "ChunkSize", (double)_fileChunkSize);
                         uploader.CloseComponent();
                     }));
                     content.AddComponentReferenceCapture(25, reference => _uploaderProgetti = (SfUploader)reference);

@@ -103,9 +103,33 @@ public class OperaDetailsTests : JoinTestContext
     [Fact]
     public void Job15_uploads_a_project_file()
     {
+        var chunks = new List<(string Told, string Sent)>();
+        Services.AddScoped(_ => Api.CreateDefaultClient(new Uri("http://localhost/api/"), new ChunkLog(chunks)));
         Open();
         Upload("uploaderProgetti", "Progetti opera", Encoding.ASCII.GetBytes("ISO-10303-21;\nEND-ISO-10303-21;\n"), "Impianti.ifc");
         _page.WaitForAssertion(() => Assert.Contains(Rows("Progetti opera"), r => r.StartsWith("Impianti")), TimeSpan.FromSeconds(10));
+
+        // A file of several chunks goes in chunks of the size the server is told with them.
+        Upload("uploaderProgetti", "Progetti opera", new byte[5_200_000], "Rilievo.dwg");
+        _page.WaitForAssertion(() => Assert.Contains(Rows("Progetti opera"), r => r.StartsWith("Rilievo")), TimeSpan.FromSeconds(10));
+        Assert.NotEmpty(chunks);
+        Assert.All(chunks, c => Assert.Equal(c.Told, c.Sent));
+    }
+
+    /// <summary>Notes the chunkSize field and the bytes of each upload chunk but the last of its file.</summary>
+    private sealed class ChunkLog(List<(string Told, string Sent)> chunks) : DelegatingHandler
+    {
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            if (request.Content is MultipartFormDataContent form)
+            {
+                var parts = form.ToDictionary(c => c.Headers.ContentDisposition!.Name!.Trim('"'));
+                async Task<string> Field(string name) => await parts[name].ReadAsStringAsync(cancellationToken);
+                if (int.Parse(await Field("chunk-index")) < int.Parse(await Field("total-chunk")) - 1)
+                    chunks.Add((await Field("chunkSize"), (await parts["chunkFile"].ReadAsByteArrayAsync(cancellationToken)).Length.ToString()));
+            }
+            return await base.SendAsync(request, cancellationToken);
+        }
     }
 
     [Fact]
