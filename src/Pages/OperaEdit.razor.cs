@@ -249,9 +249,9 @@ namespace JoinWebUI.Pages
             {
                 listBox.OpenComponent<ListBoxFieldSettings>(76);
                 listBox.AddAttribute(77, "Text", "Nome");
-                // The item value is IdString, while the bound type is List<Guid>. Selections are
-                // read and written as Guids through _selectedTags.
-                listBox.AddAttribute(78, "Value", "IdString");
+                // The item value is Id, a Guid like the items of the bound List<Guid>. Selections
+                // are read and written as Guids through _selectedTags.
+                listBox.AddAttribute(78, "Value", "Id");
                 listBox.CloseComponent();
                 listBox.OpenComponent<ListBoxSelectionSettings>(79);
                 listBox.AddAttribute(80, "ShowCheckbox", true);

@@ -486,9 +486,10 @@ namespace JoinWebUI.Pages
 
         // chiamata al service x chiamate HTTP
         var progettoResult = await _apiClient.JsonGetAsync<ProgettoDto?>("progetti", ProgettoId.ToString(), null);
-        // On a failed request the method returns early. The name, breadcrumbs and opera id keep
-        // the values they had before, and the header shows _requestErrorMessage.
-        if (!progettoResult.Success)
+        // On a failed request, or an answer without a valid opera id, the method returns early.
+        // The name, breadcrumbs and opera id keep the values they had before, and the header
+        // shows _requestErrorMessage.
+        if (!progettoResult.Success || !Guid.TryParse(progettoResult.ResponseContentData?.OperaId, out Guid operaId))
         {
             _requestError = true;
             _requestErrorMessage = "Errore scaricamento dati - progetto";
@@ -501,9 +502,9 @@ namespace JoinWebUI.Pages
             ? "[nome sconosciuto]"
             : progettoResult.ResponseContentData.Nome;
 
-        // new Guid(string) throws FormatException when OperaId is not a valid GUID string. The
-        // parent work id is needed here both for the second request and for the breadcrumb link.
-        _operaId = new Guid(progettoResult.ResponseContentData.OperaId);
+        // OperaId was checked above as a valid GUID string. The parent work id is needed here
+        // both for the second request and for the breadcrumb link.
+        _operaId = operaId;
         var operaResult = await _apiClient.JsonGetAsync<OperaDto?>("opere", _operaId.ToString(), null);
         if (!operaResult.Success)
         {
