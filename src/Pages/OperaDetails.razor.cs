@@ -665,8 +665,11 @@ namespace JoinWebUI.Pages
             {
                 // The search runs over _allegati, the full unfiltered list, so the text filter
                 // does not narrow this panel. Child attachments are included whenever their
-                // Progetti list contains the project Id.
-                foreach(AllegatoModel a in _allegati.FindAll(x => x.Progetti.Contains(_selectedProgetti.First().Id)))
+                // Progetti list contains the project Id, unless their parent is included too: the
+                // tree grid already shows them under it through the "Children" mapping.
+                Guid progettoId = _selectedProgetti.First().Id;
+                foreach(AllegatoModel a in _allegati.FindAll(x => x.Progetti.Contains(progettoId)
+                                                                  && !_allegati.Any(p => p.Id == x.ParentId && p.Progetti.Contains(progettoId))))
                 {
                     _progettoAllegati.Add(a);
                 }
@@ -869,7 +872,9 @@ namespace JoinWebUI.Pages
 
             if (selection != null && selection.Count > 0)
             {
-                _selectedProgettoAllegati = _progettoAllegati.Join(
+                // Matched against _allegati, since a child row shown under its parent is not a
+                // root of _progettoAllegati.
+                _selectedProgettoAllegati = _allegati.Join(
                                 selection,
                                 a => a.Id,
                                 v => v.Id,
@@ -1049,6 +1054,9 @@ namespace JoinWebUI.Pages
             // The list is reloaded even when the request fails, so the conversion column shows the
             // state held by the server.
             await RefreshListAllegati();
+            // RefreshListAllegati loads with no filter, so the current filter text is applied
+            // again here.
+            LoadFilteredAllegatiItems(_filter);
         }
 
         private void OnBeforeUpload(BeforeUploadEventArgs args)

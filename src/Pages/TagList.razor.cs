@@ -288,7 +288,8 @@ namespace JoinWebUI.Pages
                     {
                         // The name is changed on the listed model itself before the call, and the
                         // DTO is mapped from it. The card therefore shows the new name without
-                        // reloading.
+                        // reloading; a refused rename puts the old name back.
+                        string oldNome = casted.Nome;
                         casted.Nome = value;
 
                         TagDto dto = _mapper.Map<TagDto>(casted);
@@ -303,6 +304,7 @@ namespace JoinWebUI.Pages
                         else
                         {
                             //Errore
+                            casted.Nome = oldNome;
                             _requestError = true;
                             _requestErrorMessage = "Errore rinomina tag";
                             _addDialogOpen = _editDialogOpen = false;
