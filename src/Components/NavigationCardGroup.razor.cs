@@ -66,6 +66,9 @@ namespace JoinWebUI.Components
             catch (Exception)
             {
             }
+
+            // Renders the new width, also when it was measured after a render or a resize.
+            StateHasChanged();
         }
 
         protected override async Task OnParametersSetAsync()
@@ -79,7 +82,7 @@ namespace JoinWebUI.Components
             if (firstRender)
             {
                 _listener.OnResized += WindowResized;
-                // Not awaited, and the new width only appears after the next render.
+                // Not awaited; the width measured once the container exists renders when it is known.
                 ComputeCardWidthAsync();
             }
         }

@@ -123,6 +123,17 @@ public class StartTests : JoinTestContext
         MenuItem(app, "admin", li => Assert.Contains("e-disabled", li.ClassName));
     }
 
+    [Fact]
+    public void Card_group_takes_the_new_width_when_the_window_is_resized()
+    {
+        var cards = Render<JoinWebUI.Components.NavigationCardGroup>(p => p.Add(c => c.NavigationCards, [new("Opere", null, null, "/opere"), new("Clienti", null, null, "/clienti")]));
+        cards.WaitForAssertion(() => Assert.Contains("min-width:600px", cards.Find("#cardGroup > div").GetAttribute("style")), Wait);
+        JSInterop.Setup<BlazorPro.BlazorSize.BrowserWindowSize>("window.getElementDimensions", _ => true).SetResult(new() { Width = 600, Height = 800 });
+        var listener = (BlazorPro.BlazorSize.ResizeListener)Services.GetRequiredService<BlazorPro.BlazorSize.IResizeListener>();
+        Agisci(cards, () => listener.RaiseOnResized(new() { Width = 600, Height = 800 }));
+        cards.WaitForAssertion(() => Assert.Contains("min-width:300px", cards.Find("#cardGroup > div").GetAttribute("style")), Wait);
+    }
+
     private sealed class DownHandler : HttpMessageHandler
     {
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
