@@ -175,8 +175,8 @@ namespace JoinWebUI.Components
                 headerBuilder.AddComponentParameter(12, "IconCss", "e-icons icon-aggiungi-plus");
                 headerBuilder.AddComponentParameter(13, "IconPosition", IconPosition.Left);
                 // The button is hidden when the caller gives no handler, and only disabled when a
-                // handler exists but the flag or selection rule blocks it. Refresh has no such
-                // rule and is always shown.
+                // handler exists but the flag or selection rule blocks it. Refresh is always
+                // shown, and disabled only by its flag.
                 headerBuilder.AddComponentParameter(14, "hidden", !OnClickNew.HasDelegate);
                 headerBuilder.AddComponentParameter(15, "Disabled", IsNewDisabled);
                 headerBuilder.AddComponentParameter(16, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ClickNew));
@@ -214,6 +214,7 @@ namespace JoinWebUI.Components
                 headerBuilder.AddComponentParameter(44, "IconCss", "e-icons icon-aggiorna");
                 headerBuilder.AddComponentParameter(45, "IconPosition", IconPosition.Left);
                 headerBuilder.AddComponentParameter(46, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ClickRefresh));
+                headerBuilder.AddComponentParameter(47, "Disabled", DisableRefresh);
                 headerBuilder.CloseComponent();
 
                 headerBuilder.CloseElement();

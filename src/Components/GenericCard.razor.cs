@@ -77,6 +77,7 @@ public class GenericCard : ComponentBase
     private bool IsEditDisabled => HideEdit || DisableEdit;
     private bool IsDownloadDisabled => HideDownload || DisableDownload;
     private bool IsDelDisabled => HideDelete || DisableDelete;
+    private bool IsRefreshDisabled => HideRefresh || DisableRefresh;
 
     /// <summary>
     /// The outer div sets the card's size, and the SfCard inside holds the header and the content.
@@ -123,7 +124,7 @@ public class GenericCard : ComponentBase
         builder.AddMarkupContent(6, ButtonSpacing);
         AddButton(builder, 7, "e-icons icon-elimina", ClickDelete, HideDelete, IsDelDisabled);
         builder.AddMarkupContent(8, ButtonSpacing);
-        AddButton(builder, 9, "e-icons icon-aggiorna", ClickRefresh);
+        AddButton(builder, 9, "e-icons icon-aggiorna", ClickRefresh, HideRefresh, IsRefreshDisabled);
         builder.CloseElement();
     }
 
@@ -136,8 +137,7 @@ public class GenericCard : ComponentBase
         builder.AddComponentParameter(1, "CssClass", "e-btn-blue");
         builder.AddComponentParameter(2, "IconCss", iconCss);
         builder.AddComponentParameter(3, "IconPosition", IconPosition.Left);
-        // A null argument leaves the parameter out entirely rather than setting it to false. The
-        // refresh button passes neither flag, so it is always shown and enabled.
+        // A null argument leaves the parameter out entirely rather than setting it to false.
         if (hidden.HasValue)
             builder.AddComponentParameter(4, "hidden", hidden.Value);
         if (disabled.HasValue)

@@ -261,7 +261,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
             JoinUser = null;
             DisableAdmin = true;
             if (!string.IsNullOrWhiteSpace(email))
-                _sessionStorage.ClearAsync();
+                await _sessionStorage.ClearAsync();
         }
         else if (Ping != HttpStatusCode.OK)
         {
@@ -283,9 +283,8 @@ public class MainLayout : LayoutComponentBase, IDisposable
                     Disabled = false
                 };
             }
-            // Admin is enabled only on a successful call returning at least one client.
-            // DisableAdmin is not reset to true in this branch, so a previous true value stays
-            // when the call fails or returns nothing.
+            // Admin is enabled only on a successful call returning at least one client; a failed
+            // call or no client disables it, also after a user who was an administrator.
             var responseAdmin = await _apiClient.JsonGetAsync<List<ClienteDto>>("clienti/get-by-utente-admin");
             var clientiAdmin = responseAdmin.ResponseContentData;
             if (responseAdmin.Success && clientiAdmin?.Count > 0)
@@ -298,6 +297,8 @@ public class MainLayout : LayoutComponentBase, IDisposable
                 if (clientiAdmin.Count == 1)
                     _adminPath += "/" + clientiAdmin[0].Id;
             }
+            else
+                DisableAdmin = true;
         }
         // InvokeAsync is needed because this can resume outside the renderer's synchronization
         // context, after awaits started from event handlers.
@@ -396,14 +397,14 @@ public class MainLayout : LayoutComponentBase, IDisposable
     {
         int cnt = 0;
         // At most five ping attempts, stopping early on any status other than NotFound, which is
-        // also the value used when no status came back. Thread.Sleep blocks the single WebAssembly
-        // thread for a second between attempts.
+        // also the value used when no status came back. The second between attempts is awaited,
+        // so the single WebAssembly thread stays free.
         while (true)
         {
             await RefreshPing();
             if (++cnt > 4 || Ping != HttpStatusCode.NotFound)
                 break;
-            Thread.Sleep(1000);
+            await Task.Delay(1000);
         }
 
         // Handlers are attached only after the ping loop, and the matching detach in Dispose is
