@@ -598,7 +598,7 @@ namespace JoinWebUI.Pages
                 b.AddComponentParameter(11, "Type", SelectionType.Multiple);
                 b.AddComponentParameter(12, "EnableSimpleMultiRowSelection", false);
                 b.AddComponentParameter(13, "CheckboxOnly", false);
-                b.AddComponentParameter(14, "Mode", SelectionMode.Cell);
+                b.AddComponentParameter(14, "Mode", SelectionMode.Row);
                 b.CloseComponent();
             }
         }
@@ -763,7 +763,7 @@ namespace JoinWebUI.Pages
 
         /// <summary>
         /// The dialog closes before the request is sent. The team is marked licensed and added to
-        /// the list only when the PUT succeeds.
+        /// the list only when the PUT succeeds; a failure shows in the header.
         /// </summary>
         async Task OnTeamDialogOk(TeamModel team)
         {
@@ -780,6 +780,11 @@ namespace JoinWebUI.Pages
             {
                 team.IsLicensed = true;
                 _teams.Add(team);
+            }
+            else
+            {
+                RequestError = true;
+                RequestErrorMessage = "Errore associazione";
             }
             StateHasChanged();
         }

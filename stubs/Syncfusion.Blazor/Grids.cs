@@ -241,6 +241,12 @@ public class SfGrid<TValue> : SfHost
         if (!AllowSelection || rowIndex >= View.Count || e.Detail > 1) return;
         var row = View[rowIndex].Item;
         var settings = Get<GridSelectionSettings>();
+        // Cell mode selects the cell alone: no row is selected and no row event is raised.
+        if (settings?.Mode == SelectionMode.Cell)
+        {
+            await (Events?.CellSelected.InvokeAsync(new CellSelectEventArgs<TValue> { CellIndex = cellIndex, RowIndex = rowIndex, Data = row }) ?? Task.CompletedTask);
+            return;
+        }
         var multiple = settings?.Type == SelectionType.Multiple;
         var selected = SelectedRecords.Any(r => Same(r, row));
         var before = SelectedRecords;

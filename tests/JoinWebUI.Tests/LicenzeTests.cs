@@ -130,6 +130,7 @@ public class LicenzeTests : JoinTestContext
         Apri(Mario, Alfa);
         Licenzia("Progettazione");
         Click(() => Card(Teams).QuerySelector("tr.e-row td")!);
+        Assert.False(Bottone(Teams, "icon-chiudi").HasAttribute("disabled"));
         Click(() => Bottone(Teams, "icon-chiudi"));
         Attendi(() => Assert.Contains("Disassociare il team selezionato dalla licenza?", _cut.Find(".e-dlg-service").TextContent));
         Click(() => _cut.Find(".e-dlg-service .e-primary"));
