@@ -538,6 +538,8 @@ public class AddEditPermesso : ComponentBase
             // A new collection is assigned rather than refilled, so the combo receives a different
             // DataSource instance on the next render.
             FilteredOpere = new ObservableCollection<OperaModel>(Opere.Where(o => o.SettoreId == e.Value!));
+            // The opera and progetto chosen under the previous settore are dropped with it.
+            OnOperaValueChange(new ChangeEventArgs<Guid?, OperaModel>(){Value = _selectedOpera = _selectedProgetto = null});
         }
 
         UpdateRuoli();
@@ -547,9 +549,17 @@ public class AddEditPermesso : ComponentBase
     {
         if (e.Value != e.PreviousItemData?.Id) // Valore realmente cambiato
         {
-            // Progetti are narrowed to the chosen opera. A null opera matches only progetti whose
-            // OperaId is null.
+            // Progetti are narrowed to the chosen opera, and the progetto of the previous one is
+            // dropped. A null opera matches only progetti whose OperaId is null.
+            _selectedProgetto = null;
             FilteredProgetti = new ObservableCollection<ProgettoModel>(Progetti.Where(p => p.OperaId == e.Value!));
+        }
+        // Groups belong to one opera, so with the Gruppo type the subject list follows the opera
+        // and a group chosen under another one is dropped. A preselected subject stays.
+        if (_tipoSoggetto == "Gruppo" && !_soggettoRO)
+        {
+            _selectedSoggetto = null;
+            OnTipoSoggettoValueChange(new ChangeEventArgs<string, KeyValuePair<string, string>>(){Value = _tipoSoggetto});
         }
 
         UpdateRuoli();

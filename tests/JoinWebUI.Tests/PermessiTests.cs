@@ -17,7 +17,7 @@ public class PermessiTests : JoinTestContext
     private const string Soggetti = "Soggetti di permesso", SuoiOggetti = "Oggetti su cui il soggetto selezionato ha permessi",
         Oggetti = "Oggetti di permesso", SuoiSoggetti = "Soggetti con permessi sull'oggetto selezionato";
     private static readonly Guid Alfa = G("10000000-0000-0000-0000-000000000001"), Progettazione = G("30000000-0000-0000-0000-000000000002"),
-        VillaColli = G("60000000-0000-0000-0000-000000000002"), Editore = G("a1000000-0000-0000-0000-000000000002"),
+        VillaColli = G("60000000-0000-0000-0000-000000000002"), Infrastrutture = G("40000000-0000-0000-0000-000000000002"), Editore = G("a1000000-0000-0000-0000-000000000002"),
         Lettore = G("a1000000-0000-0000-0000-000000000003"), Revisore = G("a1000000-0000-0000-0000-000000000004");
     private Store S => Api.Services.GetRequiredService<Store>();
     private IRenderedComponent<IComponent> _cut = null!;
@@ -134,6 +134,23 @@ public class PermessiTests : JoinTestContext
         var p = S.Permessi.Single(p => p.SoggettoId == Progettazione && p.OggettoId == VillaColli);
         Assert.Equal(TipiOggettoPermessi.Aggregazione, p.OggettoTipo);
         Assert.Equal([Revisore], p.RuoliIds);
+    }
+
+    [Fact]
+    public void Job74_another_sector_drops_the_work_and_project_chosen_under_the_first()
+    {
+        Apri();
+        Premi(SuoiOggetti, "icon-aggiungi-plus");
+        Attendi(() => Assert.Contains("Nuovo permesso", Dialogo().TextContent));
+        Scegli("Settore:", "Residenziale");
+        Scegli("Opera:", "Villa Colli");
+        Scegli("Progetto:", "Ampliamento");
+        Scegli("Settore:", "Infrastrutture");
+        Spunta("Lettore", true);
+        Click(Ok);
+        Attendi(() => Assert.Contains(S.Permessi, p => p.SoggettoId == Progettazione && p.RuoliIds.Contains(Lettore)));
+        var p = S.Permessi.Single(p => p.SoggettoId == Progettazione && p.RuoliIds.Contains(Lettore));
+        Assert.Equal((TipiOggettoPermessi.Settore, Infrastrutture), (p.OggettoTipo, p.OggettoId));
     }
 
     [Fact]
