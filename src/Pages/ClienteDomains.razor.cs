@@ -172,9 +172,9 @@ public class ClienteDomains : ComponentBase
 			await _dialogService.AlertAsync("Non è stato inserito un dominio valido", "Errore", DialogOptions.AlertOptions);
 			return;
 		}
-		// Only the label before the last dot is checked, and by substring: "shop.gmail.com" gives
-		// "gmail" and is rejected, as is "mygmail.it"; "gmail.co.uk" gives "co" and passes.
-		if (forbiddenDomains.Any(d => valueSplit[valueSplit.Length - 2].Contains(d)))
+		// Only the label before the last dot is checked, and as a whole: "shop.gmail.com" gives
+		// "gmail" and is rejected, while "mygmail.it" passes; "gmail.co.uk" gives "co" and passes.
+		if (forbiddenDomains.Any(d => valueSplit[valueSplit.Length - 2] == d))
 		{
 			await _dialogService.AlertAsync("Dominio generico non inseribile", "Errore", DialogOptions.AlertOptions);
 			return;
@@ -212,6 +212,7 @@ public class ClienteDomains : ComponentBase
 		var result = await _apiClient.JsonPutAsync("clienti", _cliente.IdString, dto);
 		if (!result.Success)
 		{
+			_cliente.DominiAssociati.Remove(value);
 			_requestError = true;
 			if (result.ResponseStatusCode == HttpStatusCode.Conflict)
 			{
@@ -263,6 +264,7 @@ public class ClienteDomains : ComponentBase
 			}
 			else
 			{
+				_cliente.DominiAssociati.Add(_selectedDomain);
 				_requestError = true;
 				_requestErrorMessage = "Errore eliminazione settore";
 			}

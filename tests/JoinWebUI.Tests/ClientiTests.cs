@@ -105,6 +105,13 @@ public class ClientiTests : JoinTestContext
         Click(Ok);
         Attendi(() => Assert.Contains("alfa-group.com", Voci("domains")));
         Assert.Equal(["alfacostruzioni.it", "alfa-group.com"], S.Clienti.Single(c => c.Id == Alfa).DominiAssociati);
+
+        // A provider's name inside a company's own name ("tin" in "martinelli") is no generic domain.
+        Premi("Domini associati al Cliente", "icon-aggiungi-plus");
+        Scrivi(0, "martinelli.it");
+        Click(Ok);
+        Attendi(() => Assert.Contains("martinelli.it", Voci("domains")));
+        Assert.Contains("martinelli.it", S.Clienti.Single(c => c.Id == Alfa).DominiAssociati);
     }
 
     [Fact]
