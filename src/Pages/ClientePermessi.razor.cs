@@ -882,10 +882,8 @@ namespace JoinWebUI.Pages
                                 return;
                             }
                             var utenti2 = _mapper.Map<List<UtenteModel>>(result1a.ResponseContentData).OrderBy(x => x.Cognome);
-                            // Unlike direct team and group members, users of a team inside a group
-                            // are not filtered by Disabled. A disabled user can therefore still
-                            // match the filter.
-                            foreach (var u in utenti2)
+                            // As with direct team and group members, disabled users are left out.
+                            foreach (var u in utenti2.Where(u => !u.Disabled))
                             {
                                 t.SoggettiMembers.Add(u);
                                 found = found || u.Id == utenteId;

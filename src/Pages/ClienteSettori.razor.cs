@@ -178,14 +178,14 @@ namespace JoinWebUI.Pages
 
         private async Task GetSettori()
         {
-            // The filter uses _cliente.IdString, so the client must already be loaded; a refresh
-            // before that queries with the empty model's id.
+            // The filter uses the route's client id, so a refresh also works after the client
+            // failed to load.
             var settoriResult = await _apiClient.JsonGetAsync<IEnumerable<SettoreDto>>(
                 "settori/get-by-cliente",
                 null,
                 new Dictionary<string, string>
                 {
-                    { "clienteId", _cliente.IdString }
+                    { "clienteId", ClienteId.ToString()! }
                 }
             );
 
@@ -287,13 +287,14 @@ namespace JoinWebUI.Pages
                         var dto = new SettoreUpdateDto
                         {
                             Id = casted.Id,
-                            Nome = casted.Nome = value
+                            Nome = value
                         };
 
                         var result = await _apiClient.JsonPutAsync("settori", _selectedSettore.IdString, dto);
 
                         if (result.Success)
                         {
+                            casted.Nome = value;
                             _selectedSettore = casted;
                         }
                         else

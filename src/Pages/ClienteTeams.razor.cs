@@ -347,7 +347,7 @@ namespace JoinWebUI.Pages
             _editedAdmin = args.Checked;
 
             // Input non valido
-            InvalidAdmin = OneTeamSelected
+            InvalidAdmin = _editDialogOpen && OneTeamSelected
                 && _gridT.SelectedRecords[0].IsAdmin
                 && !_editedAdmin
                 && _teams.Where(t => t.IsAdmin).Count() <= 1
@@ -748,8 +748,9 @@ namespace JoinWebUI.Pages
             }
             else
             {
-                // The list is emptied in place so the grid keeps the same bound collection.
-                _utenti.Clear();
+                // The list is emptied in place so the grid keeps the same bound collection; before
+                // any load there is none yet.
+                _utenti?.Clear();
                 // With no users listed, the remove button must be disabled.
                 UtenteSelected = false;
             }

@@ -511,8 +511,8 @@ public partial class ClienteUtenti : ComponentBase
       else
       {       
          // With zero or several users selected the team grid is emptied and team selection is
-         // reset, which disables the remove button.
-         _teams.Clear();
+         // reset, which disables the remove button. Before any load there is no list to empty.
+         _teams?.Clear();
          TeamSelected = false;   
       }      
    }   
