@@ -33,6 +33,7 @@ namespace JoinWebUI.Components
         /// model.
         /// </summary>
         private SfListBox<string[], GruppoUtentiModel>? _list;
+        private int _loads = 0;
         #endregion
 
         #region Injections
@@ -55,9 +56,9 @@ namespace JoinWebUI.Components
             builder.AddAttribute(2, "CloseOnEscape", true);
             builder.AddAttribute(3, "IsModal", true);
             builder.AddAttribute(4, "Visible", IsVisible);
-            // Escape or the dialog's own close writes the new visibility into IsVisible locally;
-            // the parent is not told, so its bound value can keep saying visible.
-            builder.AddAttribute(5, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => IsVisible = value));
+            // Escape or the dialog's own close writes the new visibility into IsVisible locally and
+            // tells the parent as Annulla does, so its bound value stops saying visible.
+            builder.AddAttribute(5, "VisibleChanged", EventCallback.Factory.Create<bool>(this, async value => { IsVisible = value; if (!value) await CancelCallback.InvokeAsync(); }));
             builder.AddAttribute(6, "ChildContent", (RenderFragment)(dialogBuilder =>
             {
                 dialogBuilder.OpenComponent<DialogTemplates>(0);
@@ -122,7 +123,7 @@ namespace JoinWebUI.Components
             builder.OpenComponent<ListBoxTemplates<GruppoUtentiModel>>(6);
             builder.AddAttribute(7, "NoRecordsTemplate", (RenderFragment)(emptyBuilder =>
             {
-                emptyBuilder.AddMarkupContent(0, "<span class=\"text\">Nessun gruppo trovato</span>");
+                emptyBuilder.AddMarkupContent(0, $"<span class=\"text\">{(_requestError ? _requestErrorMessage : "Nessun gruppo trovato")}</span>");
             }));
             builder.AddAttribute(8, "ItemTemplate", (RenderFragment<GruppoUtentiModel>)(group => itemBuilder =>
             {
@@ -211,15 +212,16 @@ namespace JoinWebUI.Components
         }
 
         /// <summary>
-        /// Being async void, this returns at the first await; the framework renders before the
-        /// groups arrive and does not wait for the load, so the list is refreshed only by the
-        /// StateHasChanged inside OnSearchInput.
+        /// The framework renders before the groups arrive and again when the load ends. A load
+        /// overtaken by a later one leaves the lists to it.
         /// </summary>
-        protected override async void OnParametersSet()
+        protected override async Task OnParametersSetAsync()
         {
-            base.OnParametersSet();
+            await base.OnParametersSetAsync();
             if (IsVisible)
             {
+                var load = ++_loads;
+                _requestError = false;
                 _filter = string.Empty;
                 _chosenGroup = null;
                 _filteredGroups = new();
@@ -234,11 +236,18 @@ namespace JoinWebUI.Components
                                     { "operaId", OperaId.ToString() }
                                 }
                             );
-                // On a failed request the list stays empty and the list box shows its no-records
-                // template; nothing is displayed about the failure.
+                if (load != _loads)
+                    return;
+                // On a failed request the list stays empty and the list box shows the error in its
+                // no-records template.
                 if(result.Success)
                 {
                     _operaGroups = result.ResponseContentData.ToList();
+                }
+                else
+                {
+                    _requestError = true;
+                    _requestErrorMessage = "Errore download gruppi utenti";
                 }
                 // A null argument goes through the null-conditional path to an empty filter,
                 // filling the visible list with all loaded groups sorted by Nome.
@@ -250,7 +259,7 @@ namespace JoinWebUI.Components
         /// The null check repeats the disabled state of the button in case the click arrives
         /// anyway.
         /// </summary>
-        private void OkClick()
+        private async Task OkClick()
         {
             if(_chosenGroup == null)
             {
@@ -260,21 +269,21 @@ namespace JoinWebUI.Components
             // Without a registered OK handler the click does nothing and the dialog stays open.
             if (OkCallback.HasDelegate)
             {
-                // Hiding happens before the callback runs; the callback is not awaited, so the
-                // parent receives the group after this handler returns.
+                // Hiding happens before the callback runs; the callback is awaited, so a failure
+                // in the parent's handler is not lost.
                 IsVisible = false;
-                _ = OkCallback.InvokeAsync(_chosenGroup);
+                await OkCallback.InvokeAsync(_chosenGroup);
             }
         }
 
         /// <summary>
         /// Cancel always hides the dialog, whether or not a handler is registered.
         /// </summary>
-        private void CancelClick()
+        private async Task CancelClick()
         {
             if (CancelCallback.HasDelegate)
             {
-                _ = CancelCallback.InvokeAsync();
+                await CancelCallback.InvokeAsync();
             }
             IsVisible = false;
         }

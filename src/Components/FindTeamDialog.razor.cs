@@ -39,6 +39,7 @@ namespace JoinWebUI.Components
         private TeamModel _chosenTeam;
         private string _filter = "";
         private SfListBox<string[], TeamModel> _list;
+        private int _loads = 0;
 
         #endregion
 
@@ -68,8 +69,9 @@ namespace JoinWebUI.Components
             builder.AddAttribute(2, "CloseOnEscape", true);
             builder.AddAttribute(3, "IsModal", true);
             builder.AddAttribute(4, "Visible", IsVisible);
-            // Keeps IsVisible in step when the dialog closes by itself, for example on Escape.
-            builder.AddAttribute(5, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => IsVisible = value));
+            // Keeps IsVisible in step when the dialog closes by itself, for example on Escape, and
+            // tells the parent as Annulla does, so its flag is cleared and the next opening shows it.
+            builder.AddAttribute(5, "VisibleChanged", EventCallback.Factory.Create<bool>(this, async value => { IsVisible = value; if (!value) await CancelCallback.InvokeAsync(); }));
             builder.AddAttribute(6, "ChildContent", (RenderFragment)(dialogBuilder =>
             {
                 dialogBuilder.OpenComponent<DialogTemplates>(7);
@@ -119,7 +121,7 @@ namespace JoinWebUI.Components
                         listBuilder.OpenComponent<ListBoxTemplates<TeamModel>>(35);
                         listBuilder.AddAttribute(36, "NoRecordsTemplate", (RenderFragment)(emptyBuilder =>
                         {
-                            emptyBuilder.AddMarkupContent(37, "<span class=\"text\">Nessun team trovato</span>");
+                            emptyBuilder.AddMarkupContent(37, $"<span class=\"text\">{(_requestError ? _requestErrorMessage : "Nessun team trovato")}</span>");
                         }));
                         listBuilder.AddAttribute(38, "ItemTemplate", (RenderFragment<TeamModel>)(context => itemBuilder =>
                         {
@@ -177,15 +179,17 @@ namespace JoinWebUI.Components
         /// <summary>
         /// Runs on every parameter update while the dialog is visible, so each update clears the
         /// previous selection and filter and reloads the teams of the current ClienteId from the
-        /// server.
+        /// server. A load overtaken by a later one leaves the lists to it.
         /// </summary>
-        protected override async void OnParametersSet()
+        protected override async Task OnParametersSetAsync()
         {
-            base.OnParametersSet();
+            await base.OnParametersSetAsync();
 
             // Reset var
             if (IsVisible)
             {
+                var load = ++_loads;
+                _requestError = false;
                 _filter = String.Empty;
                 _chosenTeam = null;
                 _filteredTeams = new List<TeamModel>();
@@ -197,15 +201,19 @@ namespace JoinWebUI.Components
                 {
                     { "clienteId", ClienteId.ToString() }
                 });
+                if (load != _loads)
+                    return;
 
                 if (result.Success)
                 {
                     // If the request fails, _clienteTeams stays as the empty list set above, and
-                    // the dialog shows the "Nessun team trovato" template.
+                    // the dialog shows the error in place of "Nessun team trovato".
                     _clienteTeams = result.ResponseContentData.ToList();
                 }
                 else
                 {
+                    _requestError = true;
+                    _requestErrorMessage = "Errore download teams";
                 }
 
                 // A null argument gives an empty filter, so this rebuilds _filteredTeams from the
@@ -248,8 +256,7 @@ namespace JoinWebUI.Components
                 _filteredTeams = filteredUsers;
             }
 
-            // Needed because this also runs from OnParametersSet after an await, outside an event
-            // callback that would re-render on its own.
+            // Renders the rebuilt list.
             StateHasChanged();
         }
 
@@ -271,7 +278,7 @@ namespace JoinWebUI.Components
             StateHasChanged();
         }
 
-        private void OkClick()
+        private async Task OkClick()
         {
             if (_chosenTeam == null)
             {
@@ -283,7 +290,7 @@ namespace JoinWebUI.Components
             {
                 if (OkCallback.HasDelegate)
                 {
-                    OkCallback.InvokeAsync(_chosenTeam);
+                    await OkCallback.InvokeAsync(_chosenTeam);
 
                     // The dialog closes only when a handler is attached. Without an OkCallback, OK
                     // leaves it open.
@@ -292,11 +299,11 @@ namespace JoinWebUI.Components
             }
         }
 
-        private void CancelClick()
+        private async Task CancelClick()
         {
             if (CancelCallback.HasDelegate)
             {
-                CancelCallback.InvokeAsync();
+                await CancelCallback.InvokeAsync();
             }
 
             // Cancel closes the dialog whether or not a CancelCallback is attached.

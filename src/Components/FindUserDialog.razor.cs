@@ -27,6 +27,7 @@ public partial class FindUserDialog : ComponentBase
     private string _filter = "";
     private bool _filterIsNotEmail = true;
     private SfListBox<string[], UtenteWithCliente> _list;
+    private int _loads = 0;
 
     [Inject] private IMapper _mapper { get; set; } = null;
     [Inject] private JoinWebApiClient _apiClient { get; set; } = null;
@@ -150,14 +151,16 @@ public partial class FindUserDialog : ComponentBase
 
     /// <summary>
     /// Each parameter update while visible resets the state and reloads known users from the
-    /// server.
+    /// server. A load overtaken by a later one leaves the lists to it.
     /// </summary>
-    protected override async void OnParametersSet()
+    protected override async Task OnParametersSetAsync()
     {
-        base.OnParametersSet();
+        await base.OnParametersSetAsync();
 
         if (IsVisible)
         {
+            var load = ++_loads;
+            _requestError = false;
             _filter = string.Empty;
             _filterIsNotEmail = true;
             _chosenFoundUser = null;
@@ -165,6 +168,8 @@ public partial class FindUserDialog : ComponentBase
             _knownUsers = new List<UtenteWithCliente>();
 
             var result = await _apiClient.JsonGetAsync<List<ModelData.Dto.UtenteInfoWithClienteDto>>("utenti/get-utenti-noti");
+            if (load != _loads)
+                return;
 
             if (result.Success)
             {
@@ -176,7 +181,8 @@ public partial class FindUserDialog : ComponentBase
             }
             else
             {
-
+                _requestError = true;
+                _requestErrorMessage = "Errore download utenti";
             }
 
             // A null argument resets the filter to empty and shows all known users ordered by full
@@ -185,7 +191,7 @@ public partial class FindUserDialog : ComponentBase
         }
     }
 
-    private void OkClick()
+    private async Task OkClick()
     {
         if (_chosenFoundUser == null)
         {
@@ -193,14 +199,20 @@ public partial class FindUserDialog : ComponentBase
         }
         else if (OkCallback.HasDelegate)
         {
-            OkCallback.InvokeAsync(_chosenFoundUser);
+            await OkCallback.InvokeAsync(_chosenFoundUser);
             IsVisible = false;
         }
     }
 
-    private void CancelClick()
+    private async Task CancelClick()
     {
-        if (CancelCallback.HasDelegate) { CancelCallback.InvokeAsync(); }
+        if (CancelCallback.HasDelegate) { await CancelCallback.InvokeAsync(); }
         IsVisible = false;
     }
+
+    /// <summary>
+    /// Escape closes the dialog as Annulla does, so the parent's flag is cleared and the next
+    /// opening shows it again.
+    /// </summary>
+    private Task OnVisibleChanged() => IsVisible ? Task.CompletedTask : CancelCallback.InvokeAsync();
 }

@@ -237,6 +237,42 @@ public class GruppiTests : JoinTestContext
         Assert.Contains(Luca, Members(Direzione));
     }
 
+    [Fact] // job 25: Escape cancels the group search, so the add button opens it again
+    public void Escape_closes_the_group_search_until_the_add_button_opens_it_again()
+    {
+        Open();
+        Tab(1);
+        Pick("Utenti dell'opera", "Mario Rossi");
+        _page.WaitForAssertion(() => Assert.NotEmpty(Items("Gruppi dell'utente selezionato")));
+        Button("Gruppi dell'utente selezionato", "icon-aggiungi-plus");
+        _page.WaitForAssertion(() => Assert.Contains("Sicurezza cantiere", Dialog().TextContent));
+        Agisci(_page, () => Dialog().KeyDown(new KeyboardEventArgs { Key = "Escape" }));
+        Pick("Utenti dell'opera", "Giulia Bianchi");
+        Assert.Empty(_page.FindAll(".e-dlg-content"));
+        Button("Gruppi dell'utente selezionato", "icon-aggiungi-plus");
+        _page.WaitForAssertion(() => Assert.Contains("Sicurezza cantiere", Dialog().TextContent));
+    }
+
+    [Fact] // job 31: the user search opened again while its first load is on the way
+    public void The_user_search_reopened_while_loading_lists_each_user_once()
+    {
+        var risposte = new Risposte("utenti/get-utenti-noti", 2);
+        Services.AddScoped(_ => Api.CreateDefaultClient(new Uri("http://localhost/api/"), risposte));
+        Open();
+        Tab(1);
+        IElement Add() => Card("Utenti dell'opera").QuerySelectorAll("button").First(b => b.InnerHtml.Contains("icon-aggiungi-plus"));
+        Agisci(_page, () =>
+        {
+            Add().Click();
+            Dialog().QuerySelectorAll(".e-footer-content button").First(b => b.TextContent == "Annulla").Click();
+            Add().Click();
+            // Both answers are in before the renderer goes on with either load.
+            Assert.True(risposte.Attese.Wait(TimeSpan.FromSeconds(10)));
+        });
+        Attendi(_page, () => Assert.Contains("Luca Verdi", Dialog().TextContent));
+        Assert.Single(Dialog().QuerySelectorAll("li.e-list-item"), li => li.TextContent.Contains("Luca Verdi"));
+    }
+
     [Fact]
     public void Cerca_finds_by_full_email_a_user_not_known_and_nobody_for_an_email_no_user_has()
     {
@@ -269,5 +305,23 @@ public class GruppiTests : JoinTestContext
 
         Open(opera: Guid.NewGuid(), loaded: false);
         _page.WaitForAssertion(() => Assert.Contains("Errore download opera", _page.Markup));
+    }
+
+    /// <summary>Counts the answers to one path down, each read in full before it counts.</summary>
+    private sealed class Risposte(string path, int attese) : DelegatingHandler
+    {
+        public readonly CountdownEvent Attese = new(attese);
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
+        {
+            // Off the renderer's context, which the test holds while the answers come in.
+            var response = await Task.Run(() => base.SendAsync(request, token)).ConfigureAwait(false);
+            if (request.RequestUri!.AbsolutePath.EndsWith(path))
+            {
+                await response.Content.LoadIntoBufferAsync().ConfigureAwait(false);
+                Attese.Signal();
+            }
+            return response;
+        }
     }
 }
