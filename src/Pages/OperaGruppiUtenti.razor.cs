@@ -206,6 +206,8 @@ namespace JoinWebUI.Pages
                     {
                         _requestError = true;
                         _requestErrorMessage = "Errore download utenti del gruppo";
+                        _utentiGruppo.Clear();
+                        _teamsGruppo.Clear();
                         return;
                     }
                     _utentiGruppo = new ObservableCollection<IListBoxCardBaseModel>(_utenti.Where(u => resultUtenti.ResponseContentData!.Contains(u.Id)).ToList());
@@ -215,6 +217,7 @@ namespace JoinWebUI.Pages
                     {
                         _requestError = true;
                         _requestErrorMessage = "Errore download teams del gruppo";
+                        _teamsGruppo.Clear();
                         return;
                     }
                     _teamsGruppo = new ObservableCollection<IListBoxCardBaseModel>(_teams.Where(t => resultTeams.ResponseContentData!.Contains(t.Id)).ToList());
@@ -261,6 +264,7 @@ namespace JoinWebUI.Pages
                     {
                         _requestError = true;
                         _requestErrorMessage = "Errore download gruppi dell'utente";
+                        _gruppiUtente.Clear();
                         return;
                     }
                     _gruppiUtente = new ObservableCollection<IListBoxCardBaseModel>(_gruppi.Where(g => result.ResponseContentData!.Contains(g.Id)).ToList());
@@ -299,6 +303,7 @@ namespace JoinWebUI.Pages
                     {
                         _requestError = true;
                         _requestErrorMessage = "Errore download gruppi del team";
+                        _gruppiTeam.Clear();
                         return;
                     }
                     _gruppiTeam = new ObservableCollection<IListBoxCardBaseModel>(_gruppi.Where(g => result.ResponseContentData!.Contains(g.Id)).ToList());
@@ -365,6 +370,8 @@ namespace JoinWebUI.Pages
                     // Single requires exactly one local group with this id, and it throws if there
                     // is none or more than one.
                     _gruppi.Remove(_gruppi.Where(g => g.IdString == id).Single());
+                    if (_gruppiUtente.FirstOrDefault(g => g.IdString == id) is { } gruppoU) _gruppiUtente.Remove(gruppoU);
+                    if (_gruppiTeam.FirstOrDefault(g => g.IdString == id) is { } gruppoT) _gruppiTeam.Remove(gruppoT);
                 }
                 _selectedGruppiGruppi.Clear();
                 // Passing an empty selection runs the else branch, which empties the group's user
@@ -676,7 +683,7 @@ namespace JoinWebUI.Pages
                     var result = await _apiClient.JsonPostAsync<GruppoUtentiUpdateDto>("utenti/assign-utente-gruppo", dto);
                     if (result.Success)
                     {
-                        _utentiGruppo.Add(utente);
+                        if (!_utentiGruppo.Select(u => u.Id).Contains(utente.Id)) _utentiGruppo.Add(utente);
                         if (!_utenti.Select(u => u.Id).Contains(utente.Id)) _utenti.Add(utente);
                     }
                     break;
@@ -710,7 +717,7 @@ namespace JoinWebUI.Pages
                     var result = await _apiClient.JsonPostAsync<GruppoUtentiUpdateDto>("utenti/assign-utente-gruppo", dto);
                     if (result.Success)
                     {
-                        _gruppiUtente.Add(gruppo);
+                        if (!_gruppiUtente.Select(g => g.Id).Contains(gruppo.Id)) _gruppiUtente.Add(gruppo);
                     }
                     break;
                 case 2: // Dettaglio team
@@ -720,7 +727,7 @@ namespace JoinWebUI.Pages
                     var resultT = await _apiClient.JsonPostAsync<GruppoUtentiUpdateDto>("teams/assign-team-gruppo", dtoT);
                     if (resultT.Success)
                     {
-                        _gruppiTeam.Add(gruppo);
+                        if (!_gruppiTeam.Select(g => g.Id).Contains(gruppo.Id)) _gruppiTeam.Add(gruppo);
                     }
                     break;
             }
@@ -748,7 +755,7 @@ namespace JoinWebUI.Pages
                     var result = await _apiClient.JsonPostAsync<GruppoUtentiUpdateDto>("teams/assign-team-gruppo", dto);
                     if (result.Success)
                     {
-                        _teamsGruppo.Add(team);
+                        if (!_teamsGruppo.Select(t => t.Id).Contains(team.Id)) _teamsGruppo.Add(team);
                         if (!_teams.Select(t => t.Id).Contains(team.Id)) _teams.Add(team);
                     }
                     break;
@@ -794,6 +801,7 @@ namespace JoinWebUI.Pages
                         {
                             _requestError = true;
                             _requestErrorMessage = "Errore creazione nuovo gruppo";
+                            _createEditGruppoDialogOpen = false;
                             return;
                         }
                     }

@@ -273,6 +273,19 @@ public class GruppiTests : JoinTestContext
         Assert.Single(Dialog().QuerySelectorAll("li.e-list-item"), li => li.TextContent.Contains("Luca Verdi"));
     }
 
+    [Fact] // job 25: a user already in the group
+    public void A_user_added_again_to_a_group_is_listed_once()
+    {
+        Open();
+        Pick("Gruppi dell'opera", "Direzione lavori");
+        _page.WaitForAssertion(() => Assert.Equal(["Giulia Bianchi", "Mario Rossi"], Items("Utenti del gruppo selezionato")));
+        Button("Utenti del gruppo selezionato", "icon-aggiungi-plus");
+        _page.WaitForAssertion(() => Assert.Contains("Giulia Bianchi", Dialog().TextContent));
+        Click(() => Dialog().QuerySelectorAll("li.e-list-item").First(li => li.TextContent.Contains("Giulia Bianchi")));
+        Agisci(_page, () => Dialog().QuerySelectorAll(".e-footer-content button").First(b => b.TextContent == "OK").ClickAsync(new MouseEventArgs()));
+        Assert.Equal(["Giulia Bianchi", "Mario Rossi"], Items("Utenti del gruppo selezionato"));
+    }
+
     [Fact]
     public void Cerca_finds_by_full_email_a_user_not_known_and_nobody_for_an_email_no_user_has()
     {
