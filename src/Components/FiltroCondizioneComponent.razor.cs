@@ -270,13 +270,13 @@ namespace JoinWebUI.Components
         /// <summary>
         /// Evento innescato da un valore selezionato all'interno dell'attributo.
         /// </summary>
-        /// <param name="newValue">Il nuovo attributo selezionato.</param>
+        /// <param name="newValue">Il nuovo attributo selezionato, null quando la combobox viene svuotata.</param>
         private async Task OnAttributoFiltroSelezionatoChanged(AttributoFiltroDto newValue)
         {
             try
             {
-                _localDefinizionAttributoCodice = newValue.DefinizionAttributoCodice ?? "";
-                _valoreConditionEnumsLocal = new ObservableCollection<ValoreConditionObj>(AttributiConfig.GetConditionsForType(newValue.DefinizionAttributoCodice ?? "") ?? new List<ValoreConditionObj>());
+                _localDefinizionAttributoCodice = newValue?.DefinizionAttributoCodice ?? "";
+                _valoreConditionEnumsLocal = new ObservableCollection<ValoreConditionObj>(AttributiConfig.GetConditionsForType(newValue?.DefinizionAttributoCodice ?? "") ?? new List<ValoreConditionObj>());
 
                 // The current operator is re-sent before the new operator list is used, so
                 // _indexCondizione is recomputed against the new attribute's type. If the operator

@@ -49,6 +49,7 @@ namespace JoinWebUI.Components
                 {
                     _dataFromInput = allAttributi.ResponseContentData;
                     _rootOperationLogica = CreateInitialFilterStructure(allAttributi.ResponseContentData);
+                    IsFiltriLoaded = _rootOperationLogica != null;
                 }
                 else
                 {
@@ -71,9 +72,9 @@ namespace JoinWebUI.Components
             {
                 Log.Error($"{ex.Message}");
             }
-            // This runs on every parameter update and shows the editor regardless of whether the
-            // attribute load succeeded.
-            IsFiltriLoaded = true;
+            // This runs on every parameter update and shows the editor only once the attribute
+            // load has built the root group.
+            IsFiltriLoaded = _rootOperationLogica != null;
         }
         protected override async Task OnAfterRenderAsync(bool firstRender)  // permette di eseguire azioni dopo che il componente è stato renderizzato, chiamato dopo OnInitialized
         {
@@ -161,8 +162,7 @@ namespace JoinWebUI.Components
                 string filterString = GenerateFilterString(_dataToOutput);
                 // An empty string means no complete condition reached the output. It is replaced
                 // only for the log line.
-                filterString = String.IsNullOrEmpty(filterString)? "nessun filtro impostato":filterString;
-                Log.Information("Filtro generato: " + filterString);
+                Log.Information("Filtro generato: " + (String.IsNullOrEmpty(filterString)? "nessun filtro impostato":filterString));
                 // converto in come passare il valore di output sulla base del parametro di input binding, in pratica binda il valore manualmente aumentando la flessibilità
                 // ad esempio passando entity che sarebbe utilizzabile in modale del dato
                 if (OnInteractWithPaginaComputo.HasDelegate)
@@ -245,9 +245,9 @@ namespace JoinWebUI.Components
         }
         /// <summary>
         /// Builds the output tree with the same shape as the editor tree. Every node carries
-        /// ProgettoId. hasValidFilter is set only by a complete leaf directly in this group, so a
-        /// group whose children are only nested groups returns null. For example, And(Or(a, b))
-        /// yields null at the root.
+        /// ProgettoId. hasValidFilter is set by a complete leaf or a collected nested group in this
+        /// group, so only a group with no complete condition below it returns null. For example,
+        /// And(Or(a, b)) yields the whole tree.
         /// </summary>
         private AttributoFiltroCompositoDto CollectFilterData(FilterLogicalOperation operation)
         {
@@ -269,6 +269,7 @@ namespace JoinWebUI.Components
                         if (nestedData is not null)
                         {
                             outputFilterData?.Children?.Add(nestedData);
+                            hasValidFilter = true;
                         }
                     }
                     else if (param is FilterParameter<AttributoFiltroDto> filterParam) //parametri di filtraggio atomici

@@ -232,11 +232,10 @@ namespace JoinWebUI.Components
         }
 
         /// <summary>
-        /// This is an event entry point declared async void. All failures are caught and logged
-        /// here and hide the dialog, because an exception escaping an async void method cannot be
-        /// observed by the caller.
+        /// This is an event entry point. The click awaits it, so the dialog is rendered once the
+        /// conversion has ended. All failures are caught and logged here and hide the dialog.
         /// </summary>
-        public async void DialogHandleClick(AttributoRaggruppatoreDto attributo)
+        public async Task DialogHandleClick(AttributoRaggruppatoreDto attributo)
         {
             try
             {
@@ -271,7 +270,7 @@ namespace JoinWebUI.Components
                         // Only the first stored value is previewed for RTF attributes. GetHtmlData
                         // splits that value on _sSeparator and converts each piece separately, so
                         // the dialog shows one HTML block per piece. The conversion runs through
-                        // Task.Run so the dialog can open after it.
+                        // Task.Run, and the dialog opens after it.
                         _contentDialog = await Task.Run(()=> GetHtmlData((attributo?.ValoriUnivociOrdered ?? new List<string>()).FirstOrDefault()));
                         break;
 
@@ -425,9 +424,10 @@ namespace JoinWebUI.Components
                 InputComputoData?.ToList().ForEach(e => _dataToOutput.Add(e));
 
                 _dataFromInput.Clear();
-                // The left list is rebuilt from InputComputoData as a new collection over the same
-                // group objects.
-                _dataFromInput = new ObservableCollection<AttributoRaggruppatoreDto>(InputComputoData ?? new ObservableCollection<AttributoRaggruppatoreDto>());
+                // The left list is rebuilt from a copy of InputComputoData, its groups left with no
+                // children, since every child moves to the selection below.
+                _dataFromInput = new ObservableCollection<AttributoRaggruppatoreDto>((InputComputoData?.ObservableCopyTo() ?? new ObservableCollection<AttributoRaggruppatoreDto>())
+                    .Select(group => { group.SottoGruppo = group.SottoGruppo == null ? null : new List<AttributoRaggruppatoreDto>(); return group; }));
 
                 // The final selection is the flattened children of every group that has a
                 // non-empty SottoGruppo, in input order. Groups with no children contribute
@@ -476,7 +476,7 @@ namespace JoinWebUI.Components
             if (attributo != null)
             {
                 // Aggiunta elemento alla lista del nodo padre di appartenenza al componente di sinistra
-                _dataFromInput?.Add(attributo);
+                InsertBackToGroups(attributo);
                 StateHasChanged();
 
                 // Rimozione dalla lista del selezionato nel componente di destra
@@ -484,10 +484,6 @@ namespace JoinWebUI.Components
                 _dataToOutput.RemoveAt(index);
             }
 
-            // After the move, the left list is always rebuilt from InputComputoData, replacing the
-            // entry added above. This also runs when attributo is null.
-            _dataFromInput = new ObservableCollection<AttributoRaggruppatoreDto>(InputComputoData ?? new ObservableCollection<AttributoRaggruppatoreDto>());
-            
             StateHasChanged();
         }
 
@@ -502,9 +498,10 @@ namespace JoinWebUI.Components
                 _dataFromInput?.Add(e);
             });
 
-            // The left list ends up as a new collection over InputComputoData, whatever was added
-            // in the loop. The selection itself is not cleared here.
-            _dataFromInput = new ObservableCollection<AttributoRaggruppatoreDto>(InputComputoData ?? new ObservableCollection<AttributoRaggruppatoreDto>());
+            // The left list ends up as a copy of InputComputoData, whatever was added in the loop,
+            // and the selection is cleared.
+            _dataFromInput = InputComputoData?.ObservableCopyTo() ?? new ObservableCollection<AttributoRaggruppatoreDto>();
+            _dataToOutput.Clear();
 
         }
 
@@ -651,9 +648,10 @@ namespace JoinWebUI.Components
             try
             {
                 // Cancel restores the selection from the last Ok snapshot, which is empty if Ok
-                // was never clicked. The left list is restored only when a snapshot exists.
+                // was never clicked. The left list is restored from the snapshot, or from the
+                // input when none exists.
                 _dataToOutput = _filteredDataToOutputMemento.ObservableCopyTo();
-                _dataFromInput = _filteredDataFromInputMemento.Any() ? _filteredDataFromInputMemento.ObservableCopyTo() : _dataFromInput;
+                _dataFromInput = _filteredDataFromInputMemento.Any() ? _filteredDataFromInputMemento.ObservableCopyTo() : InputComputoData?.ObservableCopyTo() ?? new ObservableCollection<AttributoRaggruppatoreDto>();
 
                 if (OnInteractWithPaginaComputo.HasDelegate)
                 {
@@ -859,7 +857,7 @@ namespace JoinWebUI.Components
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "accordion-right");
             builder.OpenComponent<SfAccordion>(2);
-            builder.AddAttribute(3, "ID", "accordion");
+            builder.AddAttribute(3, "ID", "accordionRight");
             builder.AddAttribute(4, "Height", "100%");
             builder.AddAttribute(5, "Width", "100%");
             builder.AddAttribute(6, "class", "e-grouper-accordion");

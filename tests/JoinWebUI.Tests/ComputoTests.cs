@@ -1,6 +1,10 @@
 using AngleSharp.Dom;
 using Bunit;
 using JoinWebUI.Components;
+using JoinWebUI.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using ModelData.Dto;
 using ModelData.Model;
 using Xunit;
 
@@ -106,6 +110,105 @@ public class ComputoTests : JoinTestContext
         Pulsante("Annulla");
         Attendi(() => Assert.Equal(["Livello", "Capitolo"], _cut.FindAll(".accordion-right .node-name").Select(n => n.TextContent)));
         Assert.Equal(6, _cut.FindAll("#computoAccordion .e-acrdn-header").Count);
+    }
+
+    // The grouping panel alone, on the project's groupers, as the page passes them.
+    private IRenderedComponent<ModuloProgettoRaggruppatoriAttributi> RenderRaggruppatori(Action<List<AttributoRaggruppatoreDto>>? cambia = null)
+    {
+        SignIn("giulia.bianchi@example.com");
+        var gruppi = Services.GetRequiredService<JoinWebApiClient>()
+            .JsonGetAsync<List<AttributoRaggruppatoreDto>>($"computo/get-computo-raggruppatori/{Progetto}").GetAwaiter().GetResult().ResponseContentData!;
+        cambia?.Invoke(gruppi);
+        return Render<ModuloProgettoRaggruppatoriAttributi>(p => p.Add(c => c.ProgettoId, Progetto).Add(c => c.InputComputoData, gruppi));
+    }
+
+    private static string[] Lato(IRenderedComponent<ModuloProgettoRaggruppatoriAttributi> cut, string lato) =>
+        cut.FindAll($".accordion-{lato} .node-name").Select(n => n.TextContent).ToArray();
+
+    private static void Sposta(IRenderedComponent<ModuloProgettoRaggruppatoriAttributi> cut, string attributo) =>
+        Agisci(cut, () => cut.Find($"#btn-action-81000000-0000-0000-0000-00000000000{attributo}").Click());
+
+    [Fact]
+    public void Annulla_before_any_Ok_puts_the_moved_groupers_back()
+    {
+        var cut = RenderRaggruppatori();
+        Sposta(cut, "1");
+        Assert.Equal(["Capitolo"], Lato(cut, "right"));
+        Agisci(cut, () => cut.FindAll("button").First(b => b.TextContent.Trim() == "Annulla").Click());
+        Assert.Equal(["Capitolo", "Materiale", "Livello"], Lato(cut, "left"));
+        Assert.Empty(Lato(cut, "right"));
+    }
+
+    [Fact]
+    public void Moving_all_groupers_right_empties_the_left()
+    {
+        var cut = RenderRaggruppatori();
+        Agisci(cut, () => EventCallback.Factory.Create(cut.Instance, cut.Instance.MoveAllFromFirstToSecond).InvokeAsync());
+        Assert.Empty(Lato(cut, "left"));
+        Assert.Equal(["Capitolo", "Materiale", "Livello"], Lato(cut, "right"));
+    }
+
+    [Fact]
+    public void Moving_all_groupers_back_clears_the_selection_and_keeps_the_input()
+    {
+        var cut = RenderRaggruppatori();
+        Sposta(cut, "1");
+        Agisci(cut, () => EventCallback.Factory.Create(cut.Instance, cut.Instance.MoveAllFromSecondToFirst).InvokeAsync());
+        Assert.Empty(Lato(cut, "right"));
+        Assert.Equal(["Capitolo", "Materiale", "Livello"], Lato(cut, "left"));
+        Sposta(cut, "1");
+        Agisci(cut, () => cut.FindAll("button").First(b => b.TextContent.Trim() == "Annulla").Click());
+        Assert.Equal(["Capitolo", "Materiale", "Livello"], Lato(cut, "left"));
+    }
+
+    [Fact]
+    public void A_grouper_moved_back_returns_to_its_group_and_the_others_stay_selected()
+    {
+        List<AttributoRaggruppatoreDto> gruppi = null!;
+        var cut = RenderRaggruppatori(g => gruppi = g);
+        Sposta(cut, "1");
+        Sposta(cut, "3");
+        Agisci(cut, () => cut.Instance.MoveSelectedFromSecondToFirst(gruppi[0].SottoGruppo![0]));
+        Assert.Equal(["Capitolo", "Materiale"], Lato(cut, "left"));
+        Assert.Equal(["Livello"], Lato(cut, "right"));
+    }
+
+    [Fact]
+    public void An_RTF_grouper_opens_its_details_once_converted()
+    {
+        var cut = RenderRaggruppatori(g => g[0].SottoGruppo!.Add(new AttributoRaggruppatoreDto
+        {
+            Codice = "Note", CodiceGruppo = "Classificazione_gruppo", DefinizionAttributoCodice = BuiltInCodes.DefinizioneAttributo.TestoRTF,
+            ValoreEtichetta = "Note", ValoriUnivociOrdered = [@"{\rtf1\ansi Intonaco {\b civile}}"], SequenceNumber = 2, IsAllowMasterGrouping = true
+        }));
+        Agisci(cut, () => cut.FindAll(".accordion-left .node-name").First(n => n.TextContent == "Note").Click());
+        cut.WaitForAssertion(() => Assert.Contains("civile", cut.Find(".e-dlg-content").TextContent), Attesa);
+        Assert.Contains("Dettagli di \"Note\"", cut.Find(".e-dlg-header").TextContent);
+    }
+
+    [Fact]
+    public void A_root_holding_only_a_group_filters_by_the_group()
+    {
+        RenderComputo();
+        Pulsante("Filtri");
+        Clic(".group-button");
+        Clic(".condition-button", 1);
+        Condizione(0, "Materiale", "Gesso");
+        Ok();
+        Attendi(() => Assert.Equal(["C.01.001", "C.01.002"], Codici()));
+    }
+
+    [Fact]
+    public void A_cleared_attribute_leaves_its_condition_incomplete()
+    {
+        RenderComputo();
+        Pulsante("Filtri");
+        Clic(".condition-button");
+        Condizione(0, "Materiale", "Gesso");
+        Clic(".secondline .e-clear-icon");
+        Ok();
+        Attendi(() => Assert.Contains("La struttura del filtro contiene campi mancanti", _cut.Find("#localDialog").TextContent));
+        Assert.Equal(7, Codici().Count);
     }
 
     [Fact]
