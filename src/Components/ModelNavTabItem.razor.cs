@@ -43,7 +43,7 @@ public class ModelNavTabItem : ComponentBase
 
     public void CollapseAll()
     {
-        foreach(var node in DataSource)
+        foreach(var node in DataSource ?? [])
         {
             // Each node's CollapseAll is expected to recurse into its subtree; this loop only
             // walks the top level.
@@ -57,7 +57,7 @@ public class ModelNavTabItem : ComponentBase
 
     public void ExpandAll()
     {
-        foreach(var node in DataSource)
+        foreach(var node in DataSource ?? [])
         {
             node.ExpandAll();
         }

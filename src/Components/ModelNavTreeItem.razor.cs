@@ -31,6 +31,8 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
 
     //track highlighted status
     private bool _highlighted = false;
+    // The node whose changes this item listens to, so a new Node releases the old one.
+    private ModelNavTreeNode? _subscribedNode;
     /// <summary>
     /// Filled by the reference capture during render and cleared before each pass that renders
     /// children, so it holds only the children from the latest render.
@@ -288,6 +290,11 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
     protected override void OnParametersSet()
     {
         //remove first in case was already subscribed
+        if (_subscribedNode is not null && _subscribedNode != Node)
+        {
+            _subscribedNode.PropertyChanged -= OnItemPropertyChanged;
+        }
+        _subscribedNode = Node;
         if (Node is not null)
         {
             // Removing the handler before adding it keeps repeated parameter sets from subscribing
@@ -330,14 +337,15 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
 
     private async void OnHelperPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
     {
-        // Only selection and visibility changes matter here. The item re-renders only when its own
-        // highlight actually flips, which avoids re-rendering the whole tree.
+        // Only selection and visibility changes matter here. On a selection change the item
+        // re-renders only when its own highlight actually flips, which avoids re-rendering the
+        // whole tree; a visibility change re-renders it, as hidden objects are greyed out.
         if (args.PropertyName == nameof(FragmentsHelper.SelectedExpressIDs)
             || args.PropertyName == nameof(FragmentsHelper.ShownExpressIDs))
         {
             //set highlighted on selection
             bool selected = FragmentsHelper.SelectedNodes.Contains(Node);
-            if (selected != _highlighted)
+            if (selected != _highlighted || args.PropertyName == nameof(FragmentsHelper.ShownExpressIDs))
             {
                 _highlighted = selected;
                 await InvokeAsync(StateHasChanged);

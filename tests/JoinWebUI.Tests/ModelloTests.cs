@@ -139,6 +139,20 @@ public class ModelloTests : JoinTestContext
     }
 
     [Fact]
+    public void Hiding_the_selection_greys_out_its_rows_in_the_tree()
+    {
+        var h = new FragmentsHelper();
+        h.AddModel("m", Ifc);
+        var piano = h.SpatialTree[0].Children[0];
+        var cut = Render<ModelNavTabItem>(p => p.Add(x => x.IdPrefix, "t").Add(x => x.DataSource, h.SpatialTree).Add(x => x.FragmentsHelper, h));
+        Agisci(cut, () => { piano.Expanded = true; h.Select(piano, true); });
+        cut.WaitForAssertion(() => Assert.Equal("", cut.Find("#t_m-3 span").ClassName ?? ""));
+
+        Agisci(cut, h.HideSelected);
+        cut.WaitForAssertion(() => Assert.Equal("color-text-greyed", cut.Find("#t_m-3 span").ClassName));
+    }
+
+    [Fact]
     public void Selecting_a_storey_highlights_what_it_holds_and_hiding_spaces_drops_them()
     {
         var h = new FragmentsHelper();
