@@ -35,6 +35,7 @@ namespace JoinWebUI.Components
 
         private string _simplePreview = string.Empty;
         private bool _isLoading = false;
+        private TItem _previewData;
 
         #endregion
 
@@ -110,11 +111,12 @@ namespace JoinWebUI.Components
         {
             try
             {
-                // The preview is built only once, after the first render, because it awaits local
+                // The preview is built after a render, for each new Data, because it awaits local
                 // storage. StateHasChanged is then needed so the cached or converted text appears
                 // in place of the empty preview.
-                if (firstRender && FormattingType == FormattingTypes.SimplePreview && Data is not null)
+                if ((firstRender || !EqualityComparer<TItem>.Default.Equals(_previewData, Data)) && FormattingType == FormattingTypes.SimplePreview && Data is not null)
                 {
+                    _previewData = Data;
                     _isLoading = true;
                     _simplePreview = await ApplySimplePreview(Data as string);
                     _isLoading = false;
@@ -373,7 +375,7 @@ namespace JoinWebUI.Components
                     }
                 }
 
-                return formattedString.ToString().TrimEnd(';', ' ');
+                return formattedString.ToString().TrimEnd(';', ' ', '\r', '\n');
             }
             catch (Exception ex)
             {
@@ -418,7 +420,7 @@ namespace JoinWebUI.Components
         {
             try
             {
-                if (input.Contains('¦'))
+                if (string.IsNullOrWhiteSpace(input) || input.Contains('¦'))
                 {
                     if (string.IsNullOrWhiteSpace(input))
                     {

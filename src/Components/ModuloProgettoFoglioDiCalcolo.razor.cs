@@ -24,7 +24,7 @@ namespace JoinWebUI.Components
     /// handler on the page's save action; the grid is built by hand in BuildRenderTree, not from
     /// markup.
     /// </summary>
-    public class ModuloProgettoFoglioDiCalcolo : ComponentBase
+    public class ModuloProgettoFoglioDiCalcolo : ComponentBase, IDisposable
     {
         /// <summary>
         /// Injected as raw markup after the grid; the container is fixed at 80vh and the inner
@@ -39,8 +39,8 @@ namespace JoinWebUI.Components
         public Guid ProgettoId { get; set; }
 
         /// <summary>
-        /// Shared list owned by the enclosing page; this component only appends to it and never
-        /// removes its handler, so the entry outlives the component.
+        /// Shared list owned by the enclosing page; this component appends its handler to it and
+        /// removes it when disposed.
         /// </summary>
         [CascadingParameter(Name = "OnInteractWithProjectDetails")]
         public List<Func<bool, Task<bool>>> OnInteractWithProjectDetails { get; set; }
@@ -221,6 +221,11 @@ namespace JoinWebUI.Components
                 Log.Error(ex.Message);
             }
             return true;
+        }
+
+        public void Dispose()
+        {
+            OnInteractWithProjectDetails?.Remove(AggiornaFoglioDiCalcolo);
         }
     }
 }
