@@ -677,7 +677,7 @@ namespace JoinWebUI.Pages
             if (result.Success)
             {
                 // Aggiungo alla grid interna
-                _utenti.Add(utente);
+                if (!_utenti.Select(u => u.Id).Contains(utente.Id)) _utenti.Add(utente);
             }
 
             // Refresh UI

@@ -458,7 +458,7 @@ public partial class ClienteUtenti : ComponentBase
       {
          // The team is added to the local list only if the assignment succeeded; a failure sets no
          // error message.
-         _teams.Add(team);
+         if (!_teams.Select(t => t.Id).Contains(team.Id)) _teams.Add(team);
       } 
       StateHasChanged();  
    }

@@ -349,6 +349,12 @@ public class ClientiTests : JoinTestContext
         Click(Ok);
         Attendi(() => Assert.Contains("Amministratori Alfa", Righe(SuoiTeam)));
         Assert.Contains(Giulia, S.Teams.Single(t => t.Id == AmmAlfa).Utenti);
+        // A team the user is already in is listed once.
+        Premi(SuoiTeam, "icon-aggiungi-plus");
+        Attendi(() => Assert.Contains("Progettazione", Dialogo().TextContent));
+        Click(() => Dialogo().QuerySelectorAll("li").First(li => li.TextContent.Contains("Progettazione")));
+        Agisci(_cut, () => Ok().ClickAsync(new MouseEventArgs()));
+        Attendi(() => Assert.Equal(["Progettazione", "Amministratori Alfa"], Righe(SuoiTeam)));
 
         Apri<ClienteTeams>(Alfa, "Progettazione");
         Riga(Teams, "Progettazione");
@@ -359,6 +365,12 @@ public class ClientiTests : JoinTestContext
         Click(Ok);
         Attendi(() => Assert.Contains("Luca Verdi", Righe(Membri)));
         Assert.Contains(Luca, S.Teams.Single(t => t.Id == Progettazione).Utenti);
+        // A member added again is listed once.
+        Premi(Membri, "icon-aggiungi-plus");
+        Attendi(() => Assert.Contains("Giulia Bianchi", Dialogo().TextContent));
+        Click(() => Dialogo().QuerySelectorAll("li.e-list-item").First(li => li.TextContent.Contains("Giulia Bianchi")));
+        Agisci(_cut, () => Ok().ClickAsync(new MouseEventArgs()));
+        Attendi(() => Assert.Equal(["Giulia Bianchi", "Luca Verdi"], Righe(Membri)));
     }
 
     [Fact]
