@@ -648,15 +648,15 @@ namespace JoinWebUI.Pages
         protected override async Task OnInitializedAsync()
         {
             // Ottieni Cliente
-            JoinWebApiClient.RequestResult<ModelData.Dto.ClienteDto> result0 =
+            JoinWebApiClient.RequestResult<ModelData.Dto.ClienteDto> resCliente =
                 await _apiClient.JsonGetAsync<ModelData.Dto.ClienteDto>("clienti", ClienteId.ToString());
-            if (!result0.Success)
+            if (!resCliente.Success)
             {
                 _requestError = true;
                 _requestErrorMessage = "Errore #1 - Cliente";
                 return;
             }
-            _cliente = _mapper.Map<ClienteModel>(result0.ResponseContentData);
+            _cliente = _mapper.Map<ClienteModel>(resCliente.ResponseContentData);
 
             // Breadcrumbs
             _breadcrumbs = new List<(string Title, string Url)> {
@@ -729,18 +729,18 @@ namespace JoinWebUI.Pages
                 _teamsAll.Add(t);
 
                 // List of users belonging to the team
-                var result1a = await _apiClient.JsonGetAsync<IEnumerable<ModelData.Dto.UtenteDto>>(
+                var resUtentiTeam = await _apiClient.JsonGetAsync<IEnumerable<ModelData.Dto.UtenteDto>>(
                                         "utenti/get-by-team",
                                         query: new Dictionary<string,string>() {
                                             {"teamId", t.IdString}
                                         });
-                if (!result1a.Success)
+                if (!resUtentiTeam.Success)
                 {
                     _requestError = true;
                     _requestErrorMessage = "Errore #2a - Utenti del Team";
                     return;
                 }
-                var utenti = _mapper.Map<List<UtenteModel>>(result1a.ResponseContentData).OrderBy(x => x.Cognome);
+                var utenti = _mapper.Map<List<UtenteModel>>(resUtentiTeam.ResponseContentData).OrderBy(x => x.Cognome);
                 // Disabled users are left out of direct team membership.
                 foreach (var u in utenti.Where(u => !u.Disabled))
                 {
@@ -838,15 +838,15 @@ namespace JoinWebUI.Pages
                         bool found = (utenteId == null ? true : false);
 
                         // UtentiModels del GruppoUtenti
-                        var result2a = await _apiClient.JsonGetAsync<IEnumerable<ModelData.Dto.UtenteDto>>(
+                        var resUtentiGruppo = await _apiClient.JsonGetAsync<IEnumerable<ModelData.Dto.UtenteDto>>(
                             "utenti/get-by-gruppo", query: new Dictionary<string, string>() { { "gruppoId", g.IdString } });
-                        if (!result2a.Success)
+                        if (!resUtentiGruppo.Success)
                         {
                             _requestError = true;
                             _requestErrorMessage = "Errore #4e - Utenti del Gruppo";
                             return;
                         }
-                        var utenti = _mapper.Map<List<UtenteModel>>(result2a.ResponseContentData).OrderBy(x => x.Cognome);
+                        var utenti = _mapper.Map<List<UtenteModel>>(resUtentiGruppo.ResponseContentData).OrderBy(x => x.Cognome);
                         foreach (var u in utenti.Where(u=>!u.Disabled))
                         {
                             g.SoggettiMembers.Add(u);
@@ -854,36 +854,36 @@ namespace JoinWebUI.Pages
                         }
 
                         // Members: TeamModels of GruppoUtenti
-                        var result2b =
+                        var resTeamsGruppo =
                             await _apiClient.JsonGetAsync<IEnumerable<ModelData.Dto.TeamDto>> (
                                                                 "teams/get-by-gruppo",
                                                                 query: new Dictionary<string, string>() {
                                                                     { "gruppoId", g.IdString } });
-                        if (!result2b.Success)
+                        if (!resTeamsGruppo.Success)
                         {
                             _requestError = true;
                             _requestErrorMessage = "Errore #4f - Teams del Gruppo";
                             return;
                         }
-                        var teams2 = _mapper.Map<List<TeamModel>>(result2b.ResponseContentData).OrderBy(x => x.Nome);
-                        foreach (var t in teams2)
+                        var teamsGruppo = _mapper.Map<List<TeamModel>>(resTeamsGruppo.ResponseContentData).OrderBy(x => x.Nome);
+                        foreach (var t in teamsGruppo)
                         {
                             // Members: true labels a team as a member team of a group, which means
                             // we don't list the team's users in the user permission tree
                             t.IsMemberOnly = true;
                             t.SoggettiMembers = new List<EntitaPermessiModel>();
                             // UtentiModels del Team
-                            var result1a = await _apiClient.JsonGetAsync<IEnumerable<ModelData.Dto.UtenteDto>>(
+                            var resUtentiTeam = await _apiClient.JsonGetAsync<IEnumerable<ModelData.Dto.UtenteDto>>(
                                                     "utenti/get-by-team", query: new Dictionary<string, string>() { { "teamId", t.IdString } });
-                            if (!result1a.Success)
+                            if (!resUtentiTeam.Success)
                             {
                                 _requestError = true;
                                 _requestErrorMessage = "Errore #2a - Utenti del Team";
                                 return;
                             }
-                            var utenti2 = _mapper.Map<List<UtenteModel>>(result1a.ResponseContentData).OrderBy(x => x.Cognome);
+                            var utentiTeam = _mapper.Map<List<UtenteModel>>(resUtentiTeam.ResponseContentData).OrderBy(x => x.Cognome);
                             // As with direct team and group members, disabled users are left out.
-                            foreach (var u in utenti2.Where(u => !u.Disabled))
+                            foreach (var u in utentiTeam.Where(u => !u.Disabled))
                             {
                                 t.SoggettiMembers.Add(u);
                                 found = found || u.Id == utenteId;
@@ -935,15 +935,15 @@ namespace JoinWebUI.Pages
             {
                 { "clienteId", _cliente.IdString }
             };
-            var result1 =
+            var resPermessi =
                 await _apiClient.JsonGetAsync<IEnumerable<PermessoModel>>("permessi/get-by-cliente", query: query);
-            if (!result1.Success)
+            if (!resPermessi.Success)
             {
                 _requestError = true;
                 _requestErrorMessage = "Errore #7 - Permessi";
                 return;
             }
-            _permessi = _mapper.Map<List<PermessoModel>>(result1.ResponseContentData);
+            _permessi = _mapper.Map<List<PermessoModel>>(resPermessi.ResponseContentData);
         }
 
         // Serve a produrre l'albero dei permessi, funzione di:
