@@ -221,7 +221,7 @@ public class AddEditPermesso : ComponentBase
         content.AddAttribute(83, "class", "mt-0 mb-1 d-flex justify-content-between align-items-center");
         content.AddMarkupContent(84, "<span>Tipo:</span>");
         content.OpenComponent<SfDropDownList<string, KeyValuePair<string, string>>>(85);
-        content.AddComponentParameter(86, "DataSource", (IEnumerable<KeyValuePair<string, string>>)new Dictionary<string, string> { { "Team", "Team" }, { "Gruppo", "Gruppo" } });
+        content.AddComponentParameter(86, "DataSource", new Dictionary<string, string> { { "Team", "Team" }, { "Gruppo", "Gruppo" } });
         content.AddComponentParameter(87, "SortOrder", Syncfusion.Blazor.DropDowns.SortOrder.Ascending);
         content.AddComponentParameter(88, "Width", "70%");
         content.AddComponentParameter(89, "Readonly", _tipoSoggettoRO);

@@ -293,7 +293,7 @@ namespace JoinWebUI.Pages
             builder.AddAttribute(10, "Content", (RenderFragment)(content =>
             {
                 content.OpenComponent<SfTreeGrid<EntitaPermessiModel>>(0);
-                content.AddAttribute(1, "DataSource", (IEnumerable<EntitaPermessiModel>)_soggettiTopLevel);
+                content.AddAttribute(1, "DataSource", _soggettiTopLevel);
                 content.AddAttribute(2, "ChildMapping", "SoggettiChildren");
                 content.AddAttribute(3, "TreeColumnIndex", 0);
                 content.AddAttribute(4, "AllowPaging", false);
@@ -348,7 +348,7 @@ namespace JoinWebUI.Pages
             builder.AddAttribute(21, "Content", (RenderFragment)(content =>
             {
                 content.OpenComponent<SfTreeGrid<PermessiTreeNode>>(0);
-                content.AddAttribute(1, "DataSource", (IEnumerable<PermessiTreeNode>)_permessiSoggetto);
+                content.AddAttribute(1, "DataSource", _permessiSoggetto);
                 content.AddAttribute(2, "ChildMapping", "Children");
                 content.AddAttribute(3, "TreeColumnIndex", 0);
                 content.AddAttribute(4, "AllowPaging", false);
@@ -419,7 +419,7 @@ namespace JoinWebUI.Pages
             builder.AddAttribute(10, "Content", (RenderFragment)(content =>
             {
                 content.OpenComponent<SfTreeGrid<EntitaPermessiModel>>(0);
-                content.AddAttribute(1, "DataSource", (IEnumerable<EntitaPermessiModel>)_oggettiTopLevel);
+                content.AddAttribute(1, "DataSource", _oggettiTopLevel);
                 content.AddAttribute(2, "ChildMapping", "OggettiChildren");
                 content.AddAttribute(3, "TreeColumnIndex", 0);
                 content.AddAttribute(4, "AllowPaging", false);
@@ -475,7 +475,7 @@ namespace JoinWebUI.Pages
             builder.AddAttribute(21, "Content", (RenderFragment)(content =>
             {
                 content.OpenComponent<SfTreeGrid<PermessiTreeNode>>(0);
-                content.AddAttribute(1, "DataSource", (IEnumerable<PermessiTreeNode>)_permessiOggetto);
+                content.AddAttribute(1, "DataSource", _permessiOggetto);
                 content.AddAttribute(2, "ChildMapping", "Children");
                 content.AddAttribute(3, "TreeColumnIndex", 0);
                 content.AddAttribute(4, "AllowPaging", false);
