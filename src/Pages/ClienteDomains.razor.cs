@@ -37,7 +37,7 @@ public class ClienteDomains : ComponentBase
 
 	[Parameter] public Guid? ClienteId { get; set; }
 
-	private IEnumerable<(string itemName, string format)> _breadcrumbs = new List<(string itemName, string format)>();
+	private IEnumerable<(string Name, string Url)> _breadcrumbs = new List<(string Name, string Url)>();
 	private bool _requestError = false;
 	private string _requestErrorMessage = "";
 
@@ -97,7 +97,7 @@ public class ClienteDomains : ComponentBase
 		await OnClickRefresh();
 		if (ClienteId != null && ClienteId != Guid.Empty)
 		{
-			_breadcrumbs = new List<(string itemName, string format)>()
+			_breadcrumbs = new List<(string Name, string Url)>()
 			{
 				new ("Amministrazione Clienti", "/clienti"),
 				new (_cliente.Info, $"/clienti/{ClienteId}"),
