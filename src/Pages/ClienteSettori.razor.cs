@@ -282,11 +282,11 @@ namespace JoinWebUI.Pages
                 }
                 else if (_editDialogOpen)
                 {
-                    if (_selectedSettore as SettoreModel is SettoreModel casted)
+                    if (_selectedSettore as SettoreModel is SettoreModel settore)
                     {
                         var dto = new SettoreUpdateDto
                         {
-                            Id = casted.Id,
+                            Id = settore.Id,
                             Nome = value
                         };
 
@@ -294,8 +294,8 @@ namespace JoinWebUI.Pages
 
                         if (result.Success)
                         {
-                            casted.Nome = value;
-                            _selectedSettore = casted;
+                            settore.Nome = value;
+                            _selectedSettore = settore;
                         }
                         else
                         {
