@@ -282,7 +282,7 @@ namespace JoinWebUI.Pages
                 }
                 else if (_editDialogOpen)
                 {
-                    if (_selectedSettore as SettoreModel is SettoreModel settore)
+                    if (_selectedSettore is SettoreModel settore)
                     {
                         var dto = new SettoreUpdateDto
                         {
