@@ -25,7 +25,7 @@ namespace JoinWebUI.Pages
 
         private IEnumerable<(string, string)> _breadcrumbs = new List<(string, string)>();
 
-        private int _maxOperePerCliente = 0;
+        private int _maxOperePerSettore = 0;
         private int _cardWidth = CARDMINWIDTH;
 
         private bool _showTags = false;
@@ -285,12 +285,12 @@ namespace JoinWebUI.Pages
             // The count is taken from the filtered list, so the width follows the current search.
             // It is reset to 0 first because the method runs again on every resize and after every
             // download.
-            _maxOperePerCliente = 0;
+            _maxOperePerSettore = 0;
             foreach (Tuple<ClienteModel, List<SettoreModel>> cliente in _clientiSettori)
             {
                 foreach (SettoreModel settore in cliente.Item2)
                 {
-                    _maxOperePerCliente = Math.Max(_maxOperePerCliente, _filteredItems.Where(i => i.SettoreId == settore.Id).Count());
+                    _maxOperePerSettore = Math.Max(_maxOperePerSettore, _filteredItems.Where(i => i.SettoreId == settore.Id).Count());
                 }
             }
             // This measures the "clientsList" element, not the whole window, so the element must
@@ -300,7 +300,7 @@ namespace JoinWebUI.Pages
             // At most 5 cards per row. The row never gets more columns than the largest sector has
             // works, so a sector with a single work gets one wide card rather than a narrow card
             // in an empty row.
-            int maxCardsPerRow = Math.Min(_maxOperePerCliente, 5);
+            int maxCardsPerRow = Math.Min(_maxOperePerSettore, 5);
             int pixel = CARDMINWIDTH;
             do
             {
@@ -520,7 +520,7 @@ namespace JoinWebUI.Pages
             var nameFilter = filter.Where(f => f.Contains("nome:", StringComparison.CurrentCultureIgnoreCase) || !f.Contains(":"))
                 .Select(f => f.Replace("nome:", "", StringComparison.CurrentCultureIgnoreCase)).ToList();
 
-            var fn = _items.SelectMany(
+            var nameMatches = _items.SelectMany(
                 i => nameFilter,
                 (i, nf) => new { i, nf })
                 .Where(a => (a.i.Nome.Contains(a.nf, StringComparison.CurrentCultureIgnoreCase)))
@@ -528,7 +528,7 @@ namespace JoinWebUI.Pages
 
             // A work matches a tag term when one of its own TagIds belongs to a known tag whose
             // name contains the term. Tag ids missing from _tags can never match.
-            var ft = _items.SelectMany(
+            var tagMatches = _items.SelectMany(
                 i => _tags,
                 (i, t) => new { i, t })
                 .SelectMany(a => tagFilter, (a, tf) => new { a, tf })
@@ -537,7 +537,7 @@ namespace JoinWebUI.Pages
 
             // A work is kept if it matches by name or by tag. The result is sorted by name, and
             // the same order is used inside each sector.
-            _filteredItems = fn.Union(ft).Distinct().OrderBy(i => i.Nome).ToList();
+            _filteredItems = nameMatches.Union(tagMatches).Distinct().OrderBy(i => i.Nome).ToList();
 
             StateHasChanged();
         }
