@@ -735,9 +735,9 @@ namespace JoinWebUI.Pages
                     : _progetti.Where(i => i.Nome.Contains(value, StringComparison.CurrentCultureIgnoreCase))
                                .OrderBy(i => i.Nome);
 
-            foreach (ProgettoModel fileItem in model)
+            foreach (ProgettoModel progetto in model)
             {
-                _filteredProgetti.Add(fileItem);
+                _filteredProgetti.Add(progetto);
             }
             StateHasChanged();
         }

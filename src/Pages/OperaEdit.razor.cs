@@ -504,7 +504,7 @@ namespace JoinWebUI.Pages
             {
                 // update settore list given current selected client
                 //
-                Guid? _oldSelect = SelectedSettoreId;
+                Guid? oldSettoreId = SelectedSettoreId;
                 // _settori and _tags are switched to the collection instances stored in the
                 // dictionary, not copies. A tag added later through the popup therefore stays in
                 // this client's cached list.
@@ -513,8 +513,8 @@ namespace JoinWebUI.Pages
                 //
                 if (_settori.Count == 1)
                     SelectedSettoreId = _settori.First().Id;
-                else if (_settori.Where(s => s.Id == _oldSelect).Any())
-                    SelectedSettoreId = _oldSelect;
+                else if (_settori.Where(s => s.Id == oldSettoreId).Any())
+                    SelectedSettoreId = oldSettoreId;
                 else 
                     SelectedSettoreId = null;
 

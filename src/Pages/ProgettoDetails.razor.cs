@@ -513,7 +513,7 @@ namespace JoinWebUI.Pages
             return;
         }
 
-        string _operaNome = string.IsNullOrWhiteSpace(operaResult.ResponseContentData?.Nome)
+        string operaNome = string.IsNullOrWhiteSpace(operaResult.ResponseContentData?.Nome)
             ? "[nome sconosciuto]"
             : operaResult.ResponseContentData.Nome;
 
@@ -522,7 +522,7 @@ namespace JoinWebUI.Pages
         _breadcrumbs = new List<(string Name, string Url)>
         {
             ("Opere", "/opere"),
-            (_operaNome, "/opere/" + _operaId.ToString()),
+            (operaNome, "/opere/" + _operaId.ToString()),
             (_progettoNome, "/progetti/" + ProgettoId.ToString())
         };
 
