@@ -57,7 +57,7 @@ namespace JoinWebUI.Pages
         private bool _requestError = false;
         private string _requestMessage = "";
 
-        private Dictionary<string, object> registerAttr = new()
+        private Dictionary<string, object> saveAttr = new()
         {
             { "title", "Salva" },
             { "type", "submit" }
@@ -193,7 +193,7 @@ namespace JoinWebUI.Pages
             builder.AddComponentParameter(36, "Model", _model);
             // OnValidSubmitAsync runs only after DataAnnotationsValidator accepts _model.
             builder.AddComponentParameter(37, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, OnValidSubmitAsync));
-            builder.AddAttribute(38, "ChildContent", (RenderFragment<EditContext>)(registerFormContext => form =>
+            builder.AddAttribute(38, "ChildContent", (RenderFragment<EditContext>)(formContext => form =>
             {
                 form.OpenComponent<DataAnnotationsValidator>(39);
                 form.CloseComponent();
@@ -368,7 +368,7 @@ namespace JoinWebUI.Pages
                 form.AddComponentParameter(142, "Content", "Salva");
                 form.AddComponentParameter(143, "CssClass", "e-btn-yellow me-2");
                 form.AddComponentParameter(144, "IconCss", "e-icons icon-salva");
-                form.AddComponentParameter(145, "HtmlAttributes", registerAttr);
+                form.AddComponentParameter(145, "HtmlAttributes", saveAttr);
                 // Save stays disabled unless privacy consent is exactly true. A null _model also
                 // disables it.
                 form.AddComponentParameter(146, "Disabled", _model?.PrivacyConsent != true);
