@@ -788,7 +788,7 @@ namespace JoinWebUI.Pages
                     if (!string.IsNullOrWhiteSpace(value))
                     {
                         var dto = new GruppoUtentiCreateDto();
-                        dto.OperaId = OperaId!;
+                        dto.OperaId = OperaId;
                         dto.Nome = value;
                         var result = await _apiClient.JsonPostAsync<GruppoUtentiDto>("gruppiutenti", dto);
                         if (result.Success)
@@ -818,21 +818,18 @@ namespace JoinWebUI.Pages
                         // Renaming changes the model in place. Groups added through the group
                         // dialog are separate objects from those in _gruppi, so copies with the
                         // same id in the user and team detail lists are renamed too.
-                        if (EditingGruppo as GruppoUtentiModel is GruppoUtentiModel casted)
+                        if (EditingGruppo is GruppoUtentiModel casted)
                         {
                             casted.Nome = value;
-                            EditingGruppo = casted;
                             var gruppoU = _gruppiUtente.Where(g => g.IdString == EditingGruppo.IdString).FirstOrDefault();
-                            if (gruppoU is not null && gruppoU as GruppoUtentiModel is GruppoUtentiModel castedU)
+                            if (gruppoU is GruppoUtentiModel castedU)
                             {
                                 castedU.Nome = value;
-                                gruppoU = castedU;
                             }
                             var gruppoT = _gruppiTeam.Where(g => g.IdString == EditingGruppo.IdString).FirstOrDefault();
-                            if (gruppoT is not null && gruppoT as GruppoUtentiModel is GruppoUtentiModel castedT)
+                            if (gruppoT is GruppoUtentiModel castedT)
                             {
                                 castedT.Nome = value;
-                                gruppoT = castedT;
                             }
                         }
                     }
