@@ -123,8 +123,8 @@ namespace JoinWebUI.Pages
             //
             builder.OpenComponent<StringInputPopup>(19);
             builder.AddAttribute(20, "IsVisible", _newTagPopupVisible);
-            builder.AddAttribute(21, "OnSubmit", EventCallback.Factory.Create<string>(this, (Func<string, Task>)SubmitNewTagHandlerAsync));
-            builder.AddAttribute(22, "OnCancel", EventCallback.Factory.Create(this, (Action)CancelNewTagHandler));
+            builder.AddAttribute(21, "OnSubmit", EventCallback.Factory.Create<string>(this, SubmitNewTagHandlerAsync));
+            builder.AddAttribute(22, "OnCancel", EventCallback.Factory.Create(this, CancelNewTagHandler));
             builder.AddAttribute(23, "PopupTitle", "Nuovo tag");
             builder.CloseComponent();
         }
@@ -266,7 +266,7 @@ namespace JoinWebUI.Pages
             builder.AddAttribute(85, "CssClass", "e-btn-blue mt-2");
             builder.AddAttribute(86, "IconCss", "e-icons icon-tag-assegna");
             builder.AddAttribute(87, "IconPosition", IconPosition.Left);
-            builder.AddAttribute(88, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, (Action)NewTagHandler));
+            builder.AddAttribute(88, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, NewTagHandler));
             builder.AddAttribute(89, "Type", "button");
             builder.AddAttribute(90, "ChildContent", (RenderFragment)(button => button.AddContent(91, "Aggiungi nuovo tag")));
             builder.CloseComponent();
@@ -293,7 +293,7 @@ namespace JoinWebUI.Pages
             builder.AddAttribute(107, "IconCss", "e-icons icon-annulla-azione");
             builder.AddAttribute(108, "style", "width:150px");
             builder.AddAttribute(109, "IconPosition", IconPosition.Left);
-            builder.AddAttribute(110, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, (Action)GoBack));
+            builder.AddAttribute(110, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, GoBack));
             builder.AddAttribute(111, "Type", "button");
             builder.AddAttribute(112, "ChildContent", (RenderFragment)(button => button.AddContent(113, "Annulla")));
             builder.CloseComponent();
