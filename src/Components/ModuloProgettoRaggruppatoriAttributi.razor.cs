@@ -95,7 +95,7 @@ namespace JoinWebUI.Components
             get; set;
         } = false;
 
-        public string DialogHeather
+        public string DialogHeader
         {
             get; set;
         } = "Dettagli attributo:";
@@ -304,7 +304,7 @@ namespace JoinWebUI.Components
                         break;
                 }
                 // Impostazione del testo principale del dialog e del relativo titolo 
-                DialogHeather = attributo?.ValoreEtichetta;
+                DialogHeader = attributo?.ValoreEtichetta;
                 IsDialogVisible = true;
             }
             catch (Exception ex)
@@ -967,7 +967,7 @@ namespace JoinWebUI.Components
                 {
                     headerBuilder.OpenElement(0, "b");
                     headerBuilder.AddContent(1, "Dettagli di \"");
-                    headerBuilder.AddContent(2, DialogHeather);
+                    headerBuilder.AddContent(2, DialogHeader);
                     headerBuilder.AddContent(3, "\"");
                     headerBuilder.CloseElement();
                 }));
@@ -985,7 +985,7 @@ namespace JoinWebUI.Components
             }));
             // The dialog component is keyed on the header hash. A change of attribute therefore
             // builds a new SfDialog instance instead of reusing the old one.
-            builder.SetKey(DialogHeather?.GetHashCode());
+            builder.SetKey(DialogHeader?.GetHashCode());
             builder.CloseComponent();
         }
 
