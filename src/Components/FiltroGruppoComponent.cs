@@ -157,7 +157,7 @@ namespace JoinWebUI.Components {
             __builder.AddComponentReferenceCapture(19, (__value) => {
 #nullable restore
 #line 31 "/src/JoinWebUI/Components/FiltroGruppoComponent.razor"
-                         _sfValoreComboBox = (SfComboBox<string, string>)__value;
+                         _sfOperatoreComboBox = (SfComboBox<string, string>)__value;
 
 #line default
 #line hidden
@@ -350,7 +350,7 @@ namespace JoinWebUI.Components {
             ));
             // The argument passed by the child is ignored. The captured parameter is what gets
             // removed, so each callback is tied to its own item.
-            __builder.AddComponentParameter(51, "OnRemove", new System.Action<JoinWebUI.Models.Filtri.IFilterLogicalComponent>((JoinWebUI.Models.Filtri.IFilterLogicalComponent IFilterLogicalComponent) => RemoveCondition(parameter)));
+            __builder.AddComponentParameter(51, "OnRemove", new System.Action<JoinWebUI.Models.Filtri.IFilterLogicalComponent>((JoinWebUI.Models.Filtri.IFilterLogicalComponent _) => RemoveCondition(parameter)));
             // Keying by the item's hash lets Blazor keep each child instance attached to its item
             // when items are added or removed, instead of reusing instances by position.
             __builder.SetKey(
@@ -518,7 +518,7 @@ namespace JoinWebUI.Components {
     /// This starts as a plain instance so the field is never null. The reference capture in the
     /// render replaces it with the rendered combo box.
     /// </summary>
-    private SfComboBox<string, string> _sfValoreComboBox = new SfComboBox<string, string>();
+    private SfComboBox<string, string> _sfOperatoreComboBox = new SfComboBox<string, string>();
 
     private int componentKey = 0;
 
@@ -798,7 +798,7 @@ namespace JoinWebUI.Components {
         await SetContainerDim();
         // The open popup is closed on resize so that it is not left showing at the size it had
         // before the window changed.
-        _sfValoreComboBox?.HidePopupAsync();
+        _sfOperatoreComboBox?.HidePopupAsync();
         StateHasChanged();
     }
 
