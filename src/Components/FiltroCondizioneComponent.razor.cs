@@ -487,11 +487,11 @@ namespace JoinWebUI.Components
                     }
                 }
             }
-            catch (Exception exeption)
+            catch (Exception ex)
             {
                 // On error the items built so far are still returned, so the combobox shows a
                 // partial list instead of failing to render.
-                Log.Error(message: exeption.Message);
+                Log.Error(message: ex.Message);
             }
 
             // This method runs on every render through the DataSource binding, so the list is

@@ -152,7 +152,7 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
 
             // IFC category names are replaced by their display form, and any other name is shown
             // as it is.
-            var formatteName = IfcCategories.IfcCategoryFormattedNames.ContainsKey(Node.Name) ? IfcCategories.IfcCategoryFormattedNames[Node.Name] : Node.Name;
+            var formattedName = IfcCategories.IfcCategoryFormattedNames.ContainsKey(Node.Name) ? IfcCategories.IfcCategoryFormattedNames[Node.Name] : Node.Name;
 
             if(Node.NodeType == ModelNavTreeNodeTypes.GroupByType)
             {
@@ -160,7 +160,7 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
                 __builder.OpenElement(18, "span");
                 __builder.OpenElement(19, "b");
                 __builder.AddContent(20, "[");
-                __builder.AddContent(21, formatteName);
+                __builder.AddContent(21, formattedName);
                 __builder.AddContent(22, "]");
                 __builder.CloseElement();
                 __builder.CloseElement();
@@ -187,16 +187,16 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
                 var italic = "";
 
                 // A missing name is shown in italics so the row is not left blank.
-                if(string.IsNullOrEmpty(formatteName))
+                if(string.IsNullOrEmpty(formattedName))
                 {
-                    formatteName = "(nome mancante)";
+                    formattedName = "(nome mancante)";
                     italic = " fst-italic";
                 }
 
                 //node item
                 __builder.OpenElement(23, "span");
                 __builder.AddAttribute(24, "class", color + italic);
-                __builder.AddContent(25, formatteName);
+                __builder.AddContent(25, formattedName);
                 __builder.CloseElement();
 
             }

@@ -378,14 +378,14 @@ namespace JoinWebUI.Components
                 sHtml = Rtf.ToHtml(rtfContent);
 
                 string plainText = string.Empty;
-                using (StringWriter w = new StringWriter())
+                using (StringWriter stringWriter = new StringWriter())
                 {
-                    using (BracketPipe.PlainTextWriter md = new BracketPipe.PlainTextWriter(w))
+                    using (BracketPipe.PlainTextWriter writer = new BracketPipe.PlainTextWriter(stringWriter))
                     {
-                        Rtf.ToHtml(rtfContent, md);
-                        md.Flush();
+                        Rtf.ToHtml(rtfContent, writer);
+                        writer.Flush();
 
-                        plainText = w.ToString();
+                        plainText = stringWriter.ToString();
                     }
                 }
 
