@@ -163,8 +163,7 @@ namespace JoinWebUI.Components
                             var list = strings as List<string> ?? new List<string>();  
                             foreach (string text in list)
                             {
-                                var sInput1 = ApplyNewLineOnSemicolon(text);
-                                stringBuilder.AppendLine(sInput1);
+                                stringBuilder.AppendLine(ApplyNewLineOnSemicolon(text));
                             }
                         }
                         else
@@ -173,33 +172,28 @@ namespace JoinWebUI.Components
                         break;
 
                     case FormattingTypes.WingdingsBoolean:                        
-                        var sInput2 = ApplyWingdingsBoolean(strings as string);
-                        stringBuilder.AppendLine(sInput2);
+                        stringBuilder.AppendLine(ApplyWingdingsBoolean(strings as string));
                         break;
 
                     case FormattingTypes.RealValue:
-                        var sInput3 = ApplyRealValue(strings as string);
-                        stringBuilder.AppendLine(sInput3);
+                        stringBuilder.AppendLine(ApplyRealValue(strings as string));
                         break;
                     
                     case FormattingTypes.ColonNewLineTextList:
-                        var sInput4 = ApplyColonNewLineTextList(strings as string);
-                        stringBuilder.AppendLine(sInput4);
+                        stringBuilder.AppendLine(ApplyColonNewLineTextList(strings as string));
                         break;
 
                     case FormattingTypes.BoldColonNewLineTextList:
-                        var sInput5 = ApplyBoldColonNewLineTextList(strings as string);
-                        stringBuilder.AppendLine(sInput5);
+                        stringBuilder.AppendLine(ApplyBoldColonNewLineTextList(strings as string));
                         break;
 
                     case FormattingTypes.SimplePreview:
 
                         if (!string.IsNullOrEmpty(_simplePreview))
                         {
-                            string sInput6 = _simplePreview;
                             // Line breaks are removed so the preview renders as one continuous
                             // line.
-                            stringBuilder.AppendLine((sInput6 ?? "").Replace("\n","").Replace("\r",""));
+                            stringBuilder.AppendLine((_simplePreview ?? "").Replace("\n","").Replace("\r",""));
                         }
                         break;
 
@@ -657,8 +651,7 @@ namespace JoinWebUI.Components
                 // RTF text can use legacy ANSI code pages, and .NET Core exposes those only after
                 // CodePagesEncodingProvider is registered. Registering it again on later calls is
                 // harmless.
-                System.Text.EncodingProvider provider = System.Text.CodePagesEncodingProvider.Instance;
-                System.Text.Encoding.RegisterProvider(provider);
+                System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
                 // The RTF is parsed twice: once into HTML, and once through a PlainTextWriter to
                 // get the text form that goes into the cache.
                 sHtml = Rtf.ToHtml(rtfContent);

@@ -261,7 +261,6 @@ namespace JoinWebUI.Components
                 // Imposto il tipo di dato in uso
                 ContentType = attributo?.DefinizionAttributoCodice == null ? BuiltInCodes.DefinizioneAttributo.Testo : attributo.DefinizionAttributoCodice;
 
-                string HtmlString = String.Empty;
                 switch (ContentType)
                 {
                     // In caso di Testo RTF la visualizzazione è uguale a quella in caso di Testo. Il formattamento invece è differente
@@ -366,12 +365,10 @@ namespace JoinWebUI.Components
             string sHtml = string.Empty;
             try
             {
-                var provider = System.Text.CodePagesEncodingProvider.Instance;
-
                 // Registering the code-pages provider lets RtfPipe decode RTF that declares legacy
                 // Windows code pages. Without it, those documents fail to convert on this runtime.
                 // Registering runs on every call.
-                Encoding.RegisterProvider(provider);
+                Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 
                 // The RTF is parsed twice: once to the HTML shown in the dialog, and once through
                 // PlainTextWriter to get the text saved as TextData.
