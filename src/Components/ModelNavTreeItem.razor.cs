@@ -129,7 +129,7 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
                     __builder.AddAttribute(9, "class", "icon-collassa-verticale");
                     // A plain Action here skips the EventCallback render. ToggleExpand changes
                     // Node, and the re-render comes from the PropertyChanged subscription.
-                    __builder.AddAttribute(10, "onclick", (System.MulticastDelegate)new System.Action(() => ToggleExpand()));
+                    __builder.AddAttribute(10, "onclick", new System.Action(() => ToggleExpand()));
                     __builder.CloseElement();
                 }
                 else
@@ -137,7 +137,7 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
                     //collapsed icon
                     __builder.OpenElement(11, "i");
                     __builder.AddAttribute(12, "class", "icon-espandi-verticale");
-                    __builder.AddAttribute(13, "onclick", (System.MulticastDelegate)new System.Action(() => ToggleExpand()));
+                    __builder.AddAttribute(13, "onclick", new System.Action(() => ToggleExpand()));
                     __builder.CloseElement();
                 }
             }
@@ -147,7 +147,7 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
 
             //node label & count
             __builder.OpenElement(15, "td");
-            __builder.AddAttribute(16, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>((object)this, new System.Action<MouseEventArgs>(OnRowClicked)));
+            __builder.AddAttribute(16, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, new System.Action<MouseEventArgs>(OnRowClicked)));
             __builder.AddAttribute(17, "style", NameStyle);
 
             // IFC category names are replaced by their display form, and any other name is shown
@@ -207,7 +207,7 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
 
             //child counter num
             __builder.OpenElement(27, "td");
-            __builder.AddAttribute(28, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>((object)this, new System.Action<MouseEventArgs>(OnRowClicked)));
+            __builder.AddAttribute(28, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, new System.Action<MouseEventArgs>(OnRowClicked)));
             __builder.AddAttribute(29, "style", NumStyle);
 
             if(Node.HasChildren)
@@ -235,7 +235,7 @@ public class ModelNavTreeItem : ComponentBase, IDisposable
             {
                 __builder.OpenComponent<Syncfusion.Blazor.Buttons.SfCheckBox<bool>>(38);
                 __builder.AddComponentParameter(39, "Checked", Node.Checked);
-                __builder.AddComponentParameter(40, "CheckedChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object)this, new System.Func<bool, System.Threading.Tasks.Task>(OnCheckedChanged)));
+                __builder.AddComponentParameter(40, "CheckedChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, new System.Func<bool, System.Threading.Tasks.Task>(OnCheckedChanged)));
                 __builder.AddComponentParameter(41, "CssClass", "e-smallcheckbox");
                 __builder.CloseComponent();
             }
