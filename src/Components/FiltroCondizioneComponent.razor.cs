@@ -560,7 +560,7 @@ namespace JoinWebUI.Components
         /// </summary>
         public string Evaluate()
         {
-            // The text is the result of ToString, which here is not overridden in the shown code.
+            // The text is the result of ToString, which this component does not override.
             return this?.ToString() ?? string.Empty;
         }
 
