@@ -487,11 +487,11 @@ namespace JoinWebUI.Components
                     }
                 }
             }
-            catch (Exception exeption)
+            catch (Exception ex)
             {
                 // On error the items built so far are still returned, so the combobox shows a
                 // partial list instead of failing to render.
-                Log.Error(message: exeption.Message);
+                Log.Error(message: ex.Message);
             }
 
             // This method runs on every render through the DataSource binding, so the list is
@@ -560,7 +560,7 @@ namespace JoinWebUI.Components
         /// </summary>
         public string Evaluate()
         {
-            // The text is the result of ToString, which here is not overridden in the shown code.
+            // The text is the result of ToString, which this component does not override.
             return this?.ToString() ?? string.Empty;
         }
 

@@ -95,7 +95,7 @@ namespace JoinWebUI.Components
             get; set;
         } = false;
 
-        public string DialogHeather
+        public string DialogHeader
         {
             get; set;
         } = "Dettagli attributo:";
@@ -261,7 +261,6 @@ namespace JoinWebUI.Components
                 // Imposto il tipo di dato in uso
                 ContentType = attributo?.DefinizionAttributoCodice == null ? BuiltInCodes.DefinizioneAttributo.Testo : attributo.DefinizionAttributoCodice;
 
-                string HtmlString = String.Empty;
                 switch (ContentType)
                 {
                     // In caso di Testo RTF la visualizzazione è uguale a quella in caso di Testo. Il formattamento invece è differente
@@ -304,7 +303,7 @@ namespace JoinWebUI.Components
                         break;
                 }
                 // Impostazione del testo principale del dialog e del relativo titolo 
-                DialogHeather = attributo?.ValoreEtichetta;
+                DialogHeader = attributo?.ValoreEtichetta;
                 IsDialogVisible = true;
             }
             catch (Exception ex)
@@ -366,26 +365,24 @@ namespace JoinWebUI.Components
             string sHtml = string.Empty;
             try
             {
-                var provider = System.Text.CodePagesEncodingProvider.Instance;
-
                 // Registering the code-pages provider lets RtfPipe decode RTF that declares legacy
                 // Windows code pages. Without it, those documents fail to convert on this runtime.
                 // Registering runs on every call.
-                Encoding.RegisterProvider(provider);
+                Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 
                 // The RTF is parsed twice: once to the HTML shown in the dialog, and once through
                 // PlainTextWriter to get the text saved as TextData.
                 sHtml = Rtf.ToHtml(rtfContent);
 
                 string plainText = string.Empty;
-                using (StringWriter w = new StringWriter())
+                using (StringWriter stringWriter = new StringWriter())
                 {
-                    using (BracketPipe.PlainTextWriter md = new BracketPipe.PlainTextWriter(w))
+                    using (BracketPipe.PlainTextWriter writer = new BracketPipe.PlainTextWriter(stringWriter))
                     {
-                        Rtf.ToHtml(rtfContent, md);
-                        md.Flush();
+                        Rtf.ToHtml(rtfContent, writer);
+                        writer.Flush();
 
-                        plainText = w.ToString();
+                        plainText = stringWriter.ToString();
                     }
                 }
 
@@ -967,7 +964,7 @@ namespace JoinWebUI.Components
                 {
                     headerBuilder.OpenElement(0, "b");
                     headerBuilder.AddContent(1, "Dettagli di \"");
-                    headerBuilder.AddContent(2, DialogHeather);
+                    headerBuilder.AddContent(2, DialogHeader);
                     headerBuilder.AddContent(3, "\"");
                     headerBuilder.CloseElement();
                 }));
@@ -985,7 +982,7 @@ namespace JoinWebUI.Components
             }));
             // The dialog component is keyed on the header hash. A change of attribute therefore
             // builds a new SfDialog instance instead of reusing the old one.
-            builder.SetKey(DialogHeather?.GetHashCode());
+            builder.SetKey(DialogHeader?.GetHashCode());
             builder.CloseComponent();
         }
 
