@@ -256,7 +256,7 @@ namespace JoinWebUI.Components
                     gridBuilder.OpenComponent<GridEvents<object>>(72);
                     gridBuilder.AddComponentParameter(73, "RowSelected", EventCallback.Factory.Create<GridRowSelectEventArgs>(this, RowSelected));
                     gridBuilder.AddComponentParameter(74, "RowDeselected", EventCallback.Factory.Create<GridRowDeselectEventArgs>(this, RowDeselected));
-                    gridBuilder.AddComponentParameter(75, "OnRecordDoubleClick", EventCallback.Factory.Create<RecordDoubleClickEventArgs<object>>(this, new Func<RecordDoubleClickEventArgs<object>, Task>(RecordDoubleClick)));
+                    gridBuilder.AddComponentParameter(75, "OnRecordDoubleClick", EventCallback.Factory.Create<RecordDoubleClickEventArgs<object>>(this, RecordDoubleClick));
                     gridBuilder.CloseComponent();
 
                     gridBuilder.OpenComponent<GridColumns>(77);

@@ -100,7 +100,7 @@ namespace JoinWebUI.Components
             builder.AddAttribute(15, "style", "min-height:100%");
             // The list box receives the current filtered list; reassigning _filteredGroups and
             // re-rendering is how the list changes.
-            builder.AddAttribute(16, "DataSource", (IEnumerable<GruppoUtentiModel>)_filteredGroups);
+            builder.AddAttribute(16, "DataSource", _filteredGroups);
             builder.AddAttribute(17, "ChildContent", (RenderFragment)RenderListBoxSettings);
             // The captured reference is kept in _list.
             builder.AddComponentReferenceCapture(18, value => _list = (SfListBox<string[], GruppoUtentiModel>)value);

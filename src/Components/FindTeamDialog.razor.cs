@@ -103,7 +103,7 @@ namespace JoinWebUI.Components
                     contentBuilder.AddAttribute(26, "style", "min-height:100%");
                     // Changing the filter replaces this list object instead of editing it in
                     // place, so the list box receives a new DataSource reference.
-                    contentBuilder.AddAttribute(27, "DataSource", (IEnumerable<TeamModel>)_filteredTeams);
+                    contentBuilder.AddAttribute(27, "DataSource", _filteredTeams);
                     contentBuilder.AddAttribute(28, "ChildContent", (RenderFragment)(listBuilder =>
                     {
                         listBuilder.OpenComponent<ListBoxFieldSettings>(29);
