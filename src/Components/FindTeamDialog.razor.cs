@@ -245,15 +245,13 @@ namespace JoinWebUI.Components
                 // current culture. Pairing each team with each fragment can list the same team
                 // more than once, which Distinct removes. For example, with "ros, blu" the team
                 // "Rossi Blu" matches both fragments but appears once.
-                var filteredUsers = _clienteTeams
+                _filteredTeams = _clienteTeams
                     .SelectMany(g => filters, (g, f) => new { g, f })
                     .Where(a => a.g.Nome.Contains(a.f, StringComparison.CurrentCultureIgnoreCase))
                     .Select(a => a.g)
                     .Distinct()
                     .OrderBy(g => g.Nome)
                     .ToList();
-
-                _filteredTeams = filteredUsers;
             }
 
             // Renders the rebuilt list.

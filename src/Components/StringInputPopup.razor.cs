@@ -76,8 +76,7 @@ namespace JoinWebUI.Components
                         // example "mail.example.com" matches, while "localhost" and "-a.com" do
                         // not.
                         const string DomainPattern = @"^((?!-)[A-Za-z0-9-]{1,63}(?<!-)\.)+[A-Za-z]{2,6}$";
-                        var regce = new Regex(DomainPattern);
-                        result = !regce.IsMatch(Value);
+                        result = !Regex.IsMatch(Value, DomainPattern);
 
                         break;
                     default:
