@@ -54,7 +54,7 @@ namespace JoinWebUI.Components
         [Parameter]
         public EventCallback OnClickRefresh { get; set; }
 
-        private GridSelectionSettings _multiSelect { get { return new GridSelectionSettings(){Type =( MultiSelect ? SelectionType.Multiple : SelectionType.Single) , EnableSimpleMultiRowSelection = true, CheckboxOnly = this.ShowCheckbox, Mode =  SelectionMode.Row}; } }
+        private GridSelectionSettings _selectionSettings { get { return new GridSelectionSettings(){Type =( MultiSelect ? SelectionType.Multiple : SelectionType.Single) , EnableSimpleMultiRowSelection = true, CheckboxOnly = this.ShowCheckbox, Mode =  SelectionMode.Row}; } }
         [Parameter]
         public EventCallback<object[]> OnRowSelectionChanged { get; set; }
 

@@ -39,7 +39,7 @@ public partial class ListBoxCard : ComponentBase
   /// <summary>
   /// Maps the boolean parameter to the Syncfusion selection mode used by both list variants.
   /// </summary>
-  private SelectionMode _multiSelect => MultiSelect ? SelectionMode.Multiple : SelectionMode.Single;
+  private SelectionMode _selectionMode => MultiSelect ? SelectionMode.Multiple : SelectionMode.Single;
   [Parameter] public bool ShowCheckbox { get; set; } = false;
   [Parameter] public EventCallback<string[]> OnValueChanged { get; set; }
   //
