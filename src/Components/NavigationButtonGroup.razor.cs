@@ -70,7 +70,7 @@ namespace JoinWebUI.Components
                     "window.getElementDimensions", "buttonGroup");
                 // Width comes from the measured container width, the button count and the 240 to
                 // 640 pixel bounds.
-                ButtonWidthString = NavigationComponentInfo.ComputeWidthAsync(BUTTONMINWIDTH, BUTTONMAXWIDTH, size.Width, NavigationButtons.Count);
+                ButtonWidthString = NavigationComponentInfo.ComputeWidth(BUTTONMINWIDTH, BUTTONMAXWIDTH, size.Width, NavigationButtons.Count);
             }
             catch (Exception)
             {

@@ -61,7 +61,7 @@ namespace JoinWebUI.Components
                 // The id "cardGroup" must match the container div in the markup.
                 var size = await _jsRuntime.InvokeAsync<BrowserWindowSize>(
                     "window.getElementDimensions", "cardGroup");
-                CardWidthString = NavigationComponentInfo.ComputeWidthAsync(CARDMINWIDTH, CARDMAXWIDTH, size.Width, NavigationCards.Count);
+                CardWidthString = NavigationComponentInfo.ComputeWidth(CARDMINWIDTH, CARDMAXWIDTH, size.Width, NavigationCards.Count);
             }
             catch (Exception)
             {

@@ -26,7 +26,7 @@ namespace JoinWebUI.Shared
         /// Width of each item, e.g. "320px": as many items per row as fit at minWidth (at most
         /// itemCount), sharing the container width, kept within [minWidth, maxWidth].
         /// </summary>
-        public static string ComputeWidthAsync(int minWidth, int maxWidth, int containerWidth, int itemCount)
+        public static string ComputeWidth(int minWidth, int maxWidth, int containerWidth, int itemCount)
         {
             int perRow = Math.Max(1, Math.Min(containerWidth / Math.Max(1, minWidth), itemCount));
             return $"{Math.Clamp(containerWidth / perRow, minWidth, maxWidth)}px";
