@@ -103,7 +103,7 @@ namespace JoinWebUI.Components
                     contentBuilder.AddAttribute(26, "style", "min-height:100%");
                     // Changing the filter replaces this list object instead of editing it in
                     // place, so the list box receives a new DataSource reference.
-                    contentBuilder.AddAttribute(27, "DataSource", (IEnumerable<TeamModel>)_filteredTeams);
+                    contentBuilder.AddAttribute(27, "DataSource", _filteredTeams);
                     contentBuilder.AddAttribute(28, "ChildContent", (RenderFragment)(listBuilder =>
                     {
                         listBuilder.OpenComponent<ListBoxFieldSettings>(29);
@@ -245,15 +245,13 @@ namespace JoinWebUI.Components
                 // current culture. Pairing each team with each fragment can list the same team
                 // more than once, which Distinct removes. For example, with "ros, blu" the team
                 // "Rossi Blu" matches both fragments but appears once.
-                var filteredUsers = _clienteTeams
+                _filteredTeams = _clienteTeams
                     .SelectMany(g => filters, (g, f) => new { g, f })
                     .Where(a => a.g.Nome.Contains(a.f, StringComparison.CurrentCultureIgnoreCase))
                     .Select(a => a.g)
                     .Distinct()
                     .OrderBy(g => g.Nome)
                     .ToList();
-
-                _filteredTeams = filteredUsers;
             }
 
             // Renders the rebuilt list.

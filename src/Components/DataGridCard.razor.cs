@@ -54,7 +54,7 @@ namespace JoinWebUI.Components
         [Parameter]
         public EventCallback OnClickRefresh { get; set; }
 
-        private GridSelectionSettings _multiSelect { get { GridSelectionSettings  _=new GridSelectionSettings(){Type =( MultiSelect ? SelectionType.Multiple : SelectionType.Single) , EnableSimpleMultiRowSelection = true, CheckboxOnly = this.ShowCheckbox, Mode =  SelectionMode.Row};return _; } }
+        private GridSelectionSettings _selectionSettings { get { return new GridSelectionSettings(){Type =( MultiSelect ? SelectionType.Multiple : SelectionType.Single) , EnableSimpleMultiRowSelection = true, CheckboxOnly = this.ShowCheckbox, Mode =  SelectionMode.Row}; } }
         [Parameter]
         public EventCallback<object[]> OnRowSelectionChanged { get; set; }
 
@@ -256,7 +256,7 @@ namespace JoinWebUI.Components
                     gridBuilder.OpenComponent<GridEvents<object>>(72);
                     gridBuilder.AddComponentParameter(73, "RowSelected", EventCallback.Factory.Create<GridRowSelectEventArgs>(this, RowSelected));
                     gridBuilder.AddComponentParameter(74, "RowDeselected", EventCallback.Factory.Create<GridRowDeselectEventArgs>(this, RowDeselected));
-                    gridBuilder.AddComponentParameter(75, "OnRecordDoubleClick", EventCallback.Factory.Create<RecordDoubleClickEventArgs<object>>(this, new Func<RecordDoubleClickEventArgs<object>, Task>(RecordDoubleClick)));
+                    gridBuilder.AddComponentParameter(75, "OnRecordDoubleClick", EventCallback.Factory.Create<RecordDoubleClickEventArgs<object>>(this, RecordDoubleClick));
                     gridBuilder.CloseComponent();
 
                     gridBuilder.OpenComponent<GridColumns>(77);
