@@ -19,7 +19,7 @@ using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
 using Syncfusion.Blazor.Notifications;
-using Syncfusion.Blazor.Splitter;
+using Syncfusion.Blazor.Layouts;
 using Syncfusion.Blazor.TreeGrid;
 using Syncfusion.Blazor.Navigations;
 

@@ -172,5 +172,4 @@ namespace Syncfusion.Blazor.Data { public sealed class DataStandIn { } }
 namespace Syncfusion.Blazor.Lists { public sealed class ListsStandIn { } }
 namespace Syncfusion.Blazor.FileManager { public sealed class FileManagerStandIn { } }
 namespace Syncfusion.Blazor.Notifications { public sealed class NotificationsStandIn { } }
-namespace Syncfusion.Blazor.Splitter { public sealed class SplitterStandIn { } }
 namespace Syncfusion.Blazor.BarcodeGenerator { public sealed class BarcodeGeneratorStandIn { } }
