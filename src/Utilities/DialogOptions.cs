@@ -7,8 +7,8 @@ namespace JoinWebUI.Utilities
     /// </summary>
     public static class DialogOptions
     {
-        public static DialogServiceOptions AlertOptions => new() { OkButtonText = "OK" };
+        public static Syncfusion.Blazor.Popups.DialogOptions AlertOptions => new() { PrimaryButtonOptions = new DialogButtonOptions { Content = "OK" } };
 
-        public static DialogServiceOptions ConfirmOptions => new() { OkButtonText = "Sì", CancelButtonText = "No" };
+        public static Syncfusion.Blazor.Popups.DialogOptions ConfirmOptions => new() { PrimaryButtonOptions = new DialogButtonOptions { Content = "Sì" }, CancelButtonOptions = new DialogButtonOptions { Content = "No" } };
     }
 }

@@ -191,17 +191,22 @@ public class DialogButton : ComponentBase
 }
 
 // The options the app's presets pass as the third argument of AlertAsync/ConfirmAsync.
-public class DialogServiceOptions
+public class DialogOptions
 {
     public string? Width { get; set; }
     public bool ShowCloseIcon { get; set; } = true;
-    public string? OkButtonText { get; set; }
-    public string? CancelButtonText { get; set; }
+    public DialogButtonOptions? PrimaryButtonOptions { get; set; }
+    public DialogButtonOptions? CancelButtonOptions { get; set; }
+}
+
+public class DialogButtonOptions
+{
+    public string? Content { get; set; }
 }
 
 public class SfDialogService
 {
-    internal sealed record Request(string Content, string? Title, DialogServiceOptions? Options, bool Confirm)
+    internal sealed record Request(string Content, string? Title, DialogOptions? Options, bool Confirm)
     {
         public readonly TaskCompletionSource<bool> Answer = new();
     }
@@ -209,9 +214,9 @@ public class SfDialogService
     internal readonly List<Request> Requests = new();
     internal event Action? Changed;
 
-    public Task AlertAsync(string content, string? title = null, DialogServiceOptions? options = null) => Show(new(content, title, options, false));
+    public Task AlertAsync(string content, string? title = null, DialogOptions? options = null) => Show(new(content, title, options, false));
 
-    public Task<bool> ConfirmAsync(string content, string? title = null, DialogServiceOptions? options = null) => Show(new(content, title, options, true));
+    public Task<bool> ConfirmAsync(string content, string? title = null, DialogOptions? options = null) => Show(new(content, title, options, true));
 
     private Task<bool> Show(Request request)
     {
@@ -267,8 +272,8 @@ public class SfDialogProvider : ComponentBase, IDisposable
         b.CloseElement();
         b.OpenElement(24, "div");
         b.AddAttribute(25, "class", "e-footer-content");
-        AddButton(b, 26, "e-btn e-primary", o?.OkButtonText ?? "OK", r, true);
-        if (r.Confirm) AddButton(b, 32, "e-btn", o?.CancelButtonText ?? "Cancel", r, false);
+        AddButton(b, 26, "e-btn e-primary", o?.PrimaryButtonOptions?.Content ?? "OK", r, true);
+        if (r.Confirm) AddButton(b, 32, "e-btn", o?.CancelButtonOptions?.Content ?? "Cancel", r, false);
         b.CloseElement();
         b.CloseElement();
     }
