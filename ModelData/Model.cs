@@ -12,13 +12,11 @@ public enum ValoreConditionEnum
     EQUAL
 }
 
-// And is the same operator as AND: the code spells it both ways.
 public enum ValoreConditionsGroupOperator
 {
     NONE,
     AND,
-    OR,
-    And = AND
+    OR
 }
 
 public class ValoreConditionObj

@@ -96,7 +96,7 @@ namespace JoinWebUI.Components
             {
                 // The root is always an And group. The attribute list is not used to pre-build any
                 // conditions.
-                var rootOperation = new FilterLogicalOperation(ValoreConditionsGroupOperator.And);
+                var rootOperation = new FilterLogicalOperation(ValoreConditionsGroupOperator.AND);
                 return rootOperation;
             }
             catch (Exception ex)
@@ -136,7 +136,7 @@ namespace JoinWebUI.Components
                 // Before any Ok, the tree snapshot is still null, so Cancel falls back to an empty
                 // And root. The output snapshot starts as an empty composite.
                 _dataToOutput = (_filteredDataToOutputMemento ?? new AttributoFiltroCompositoDto()).Clone();
-                _rootOperationLogica = (FilterLogicalOperation)(_rootOperationLogicaMemento ?? new FilterLogicalOperation(ValoreConditionsGroupOperator.And)).Clone();
+                _rootOperationLogica = (FilterLogicalOperation)(_rootOperationLogicaMemento ?? new FilterLogicalOperation(ValoreConditionsGroupOperator.AND)).Clone();
             }
             catch (Exception ex)
             {
